@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class ButtonManage : MonoBehaviour {
+    public GameObject photo;
+    public GameObject MoveUI;      //移动控件按钮
+    public GameObject back;
+	// Use this for initialization
+	void Start () {
+	
+	}
+    private void TakePhoto()
+    {
+        string screenshotFilename = "ScreenShot" + System.DateTime.Now.ToString() + ".png";//照片命名
+        // Strips the spaces, colons and slashes that DateTime.ToString puts in, so the timestamp
+        // forms one file name.
+        screenshotFilename = screenshotFilename.Replace(" ", string.Empty).Replace(":", string.Empty).Replace("/", string.Empty);
+        string filename = Application.dataPath + "\\" + screenshotFilename;
+        Application.CaptureScreenshot(filename);  //拍照功能
+    }
+    /// <summary>
+    /// Shows or hides the photo, move and back controls together.
+    /// </summary>
+    private void ShowUI(bool ist)
+    {
+        photo.SetActive(ist);  //设置拍照按钮显示
+        MoveUI.SetActive(ist);  //设置移动按钮
+        back.SetActive(ist);
+    }
+}

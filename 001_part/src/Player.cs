@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+public class Player : MonoBehaviour {
+    public GameObject bullet;
+    /// <summary>
+    /// Each shot counts toward b_count. The bullet spawns at the child "bullent" with the player's
+    /// rotation.
+    /// </summary>
+    public void SendBullet()   //射击
+    {
+        GameData.b_count++;
+        GameObject bu = GameObject.Instantiate(bullet) as GameObject;
+        bu.transform.position = transform.FindChild("bullent").gameObject.transform.position;  //改变初始位置点
+        bu.transform.rotation = this.transform.rotation;
+    
+    }
+}
