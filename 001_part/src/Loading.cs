@@ -11,6 +11,7 @@ public class Loading : MonoBehaviour {
 	}
     IEnumerator loadScene()
     {
+        async = Application.LoadLevelAsync(Application.loadedLevel + 1);
         async.allowSceneActivation = false;
         yield return async;
     }

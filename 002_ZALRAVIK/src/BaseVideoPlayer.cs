@@ -20,6 +20,11 @@ public abstract class BaseVideoPlayer
 	/// </summary>
 	protected VideoPlayer m_gameObject;
 
+	protected BaseVideoPlayer(VideoPlayer player)
+	{
+		m_gameObject = player;
+	}
+
 	/// <summary>
 	/// Gets the Unity movie texture.
 	/// </summary>

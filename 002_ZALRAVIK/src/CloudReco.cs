@@ -24,6 +24,11 @@ public class CloudReco
 
     public int count = 0;
     public CLOUD_STATE state = CLOUD_STATE.STATE_NULL;
+
+    public CloudReco(ZalraVikEngine engine)
+    {
+        this.engine = engine;
+    }
     
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void update(Texture2D cameraColorCloud)

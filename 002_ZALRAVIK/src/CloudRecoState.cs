@@ -9,7 +9,7 @@ using ICSharpCode.SharpZipLib.Zip;
 
 public class CloudRecoState : FSMState {
 
-	public string TAG;
+	public string TAG = "CloudRecoState";
 	private bool hasRequest = false;
 
 	public override string getStateName(){

@@ -4,7 +4,7 @@ using UnityEngine;
 // ReSharper disable once CheckNamespace
 public class LocalRecoState : FSMState
 {
-    public string TAG;
+    public string TAG = "LocalRecoState";
     private int LOCAL_RECO_NUM;
     private int recoNum;
 

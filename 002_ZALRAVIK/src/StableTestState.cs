@@ -4,7 +4,7 @@ using UnityEngine;
 // ReSharper disable once CheckNamespace
 public class StableTestState : FSMState
 {
-    public string TAG;
+    public string TAG = "StableTestState";
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override string getStateName()

@@ -4,7 +4,7 @@ using UnityEngine;
 // ReSharper disable once CheckNamespace
 public class TrackingState : FSMState
 {
-    public string TAG;
+    public string TAG = "TrackingState";
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override string getStateName()

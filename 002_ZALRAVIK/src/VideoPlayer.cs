@@ -376,7 +376,7 @@ public class VideoPlayer : MonoBehaviour {
 
     private void PlayVideo()
     {
-         bool bOpen = bvp.Open(m_videoPath);
+         bool bOpen = bvp.Open(m_videoPath) == 0;
 
 		// The play material is assigned only on this branch. Otherwise the renderer keeps the
 		// loading material.

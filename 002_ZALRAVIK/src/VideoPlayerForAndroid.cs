@@ -52,6 +52,8 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
 
     private int FPS;
 
+    public VideoPlayerForAndroid(VideoPlayer player) : base(player) { }
+
     
 
     

@@ -74,6 +74,8 @@ public class VideoPlayerForMAC : BaseVideoPlayer
     /// </summary>
     private static bool changeTagretBool;
 
+    public VideoPlayerForMAC(VideoPlayer player) : base(player) { }
+
     static VideoPlayerForMAC()
     {
         last_video_player = null;

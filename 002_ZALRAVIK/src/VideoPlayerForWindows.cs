@@ -8,7 +8,7 @@ using ZALRAVIK.SDK.Util;
 public class VideoPlayerForWindows : BaseVideoPlayer
 {
     /// <summary>
-    /// Null until assigned elsewhere; every public method returns 1 and does nothing while it is
+    /// The manager's shared player; every public method returns 1 and does nothing while it is
     /// null.
     /// </summary>
     private DSVideoPlayer player;
@@ -18,6 +18,12 @@ public class VideoPlayerForWindows : BaseVideoPlayer
     private int m_videoPlayerId;
 
     private delegate void DelegateOnPrepared(int msg);
+
+    public VideoPlayerForWindows(VideoPlayer player) : base(player)
+    {
+        this.player = ZalraVikVpManager.Instance.CreateSingleDSVideoPlayer();
+        m_videoPlayerId = ZalraVikVpManager.Instance.CreateVideoPlayerID();
+    }
 
     /// <summary>
     /// Finalizer runs on the garbage collector's thread, so the release call here is not ordered

@@ -36,6 +36,9 @@ public class VideoPlayerForiOS: BaseVideoPlayer
 	bool m_is_mainTexture = false;
 	private int SkipNum;
 	private static bool changeTagretBool;
+
+	public VideoPlayerForiOS(VideoPlayer player) : base(player) { }
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override int Play()
 	{

@@ -46,7 +46,7 @@ public class ZalraVikEngine : MonoBehaviour
 
     private bool _sceneConfigForCamera = false;
     private bool _sceneConfigForCameraWaitingMessageLogged = false;
-    bool _useColor32 = false;
+    bool _useColor32 = true;
     public string cameraParam = "320x240.0xe5b64a67.1.9.3105.20110608084919.r1455.r1455.dat";
 
     private string cameraConfigMacOSX = "-device=0 -channel=0";
@@ -187,6 +187,11 @@ public class ZalraVikEngine : MonoBehaviour
         // The callback is process-wide. Every HTTPS request made through ServicePointManager
         // accepts a certificate only when there are no policy errors.
         ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
+    }
+
+    public static void Log(object message)
+    {
+        LogUtil.Log(message);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

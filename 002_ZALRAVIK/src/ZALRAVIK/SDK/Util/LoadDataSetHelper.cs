@@ -30,6 +30,17 @@ namespace ZALRAVIK.SDK.Util
 			}
 		}
 
+		/// <summary>
+		/// The data sets are the folders under StreamingAssets/ZalraVik, read from the cache where
+		/// ZalraVikTarget unpacks them when StreamingAssets is an address rather than a folder.
+		/// </summary>
+		private LoadDataSetHelper()
+		{
+			m_dataSet = new Dictionary<string, List<TargetInfo>>();
+			string root = Application.streamingAssetsPath.Contains("://") ? Application.temporaryCachePath : Application.streamingAssetsPath;
+			m_dataSetPath = Path.Combine(root, "ZalraVik");
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static LoadDataSetHelper GetInstance()
 		{

@@ -20,7 +20,7 @@ namespace ZALRAVIK.SDK.Util
 
 		private DSVideoPlayer videoInstance;
 
-		private List<int> dsVideoPlayerList;
+		private List<int> dsVideoPlayerList = new List<int>();
 
 		public static ZalraVikVpManager Instance
 		{
