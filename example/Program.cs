@@ -23,6 +23,9 @@ public static class Program
     [DllImport("ZalraVik_Unity")]
     public static extern void zalravikHostSeeCard(string name);
 
+    [DllImport("ZalraVik_Unity")]
+    static extern bool isPlaying();
+
     static readonly MessageCallback unitySendMessage = (objectName, method, arg) =>
         Host.Post(() => GameObject.Find(objectName).SendMessage(method, arg));
 
@@ -103,7 +106,15 @@ public static class Program
                 }
                 else
                 {
-                    button.GetComponent<Button>().onClick.Invoke();
+                    // As Unity's event system does, a listener's exception is logged and the player goes on.
+                    try
+                    {
+                        button.GetComponent<Button>().onClick.Invoke();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError(e);
+                    }
                 }
                 break;
             case "see":
@@ -117,7 +128,8 @@ public static class Program
                 Console.WriteLine(Host.Describe());
                 Console.WriteLine("state: scene=" + Host.CurrentScene + " level=" + GameData.level + " score=" + GameData.score
                     + " b_count=" + GameData.b_count + " miss=" + GameData.miss + " win=" + GameData.win + " fail=" + GameData.fail
-                    + " bullentSpeed=" + GameData.bullentSpeed + " maxb_count=" + GameData.maxb_count + " levelScore=" + GameData.levelScore);
+                    + " bullentSpeed=" + GameData.bullentSpeed + " maxb_count=" + GameData.maxb_count + " levelScore=" + GameData.levelScore
+                    + " media playing=" + isPlaying());
                 break;
             case "quit":
                 Application.Quit();

@@ -14,14 +14,21 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts from an empty scene and its own data folders, set up as the example does.
+/// Each test starts from an empty scene and its own data folders, set up as the example does; the
+/// SDK's sign-in at start goes to the test's own server (a zalravikConfig found first).
 /// </summary>
 public abstract class SceneTest : IDisposable
 {
     protected readonly string Data = Path.Combine(Path.GetTempPath(), "zalravik-tests", Guid.NewGuid().ToString("N"));
+    protected readonly TestServer Server = new TestServer();
+    private readonly string resources;
 
     protected SceneTest()
     {
+        resources = Path.Combine(Data, "resources");
+        Directory.CreateDirectory(resources);
+        File.WriteAllText(Path.Combine(resources, "zalravikConfig.json"), "{\"oauthUrl\":\"" + Server.Url + "/auth/sdk\",\"isDebug\":true}");
+        Host.ResourceFolders.Insert(0, resources);
         Environment.SetEnvironmentVariable("ZALRAVIK_DATA", Data);
         Environment.SetEnvironmentVariable("unityPlay", null);
         Environment.SetEnvironmentVariable("hostUrl", null);
@@ -65,6 +72,8 @@ public abstract class SceneTest : IDisposable
     {
         Host.Reset();
         Program.zalravikHostSeeCard(null);
+        Host.ResourceFolders.Remove(resources);
+        Server.Dispose();
         try
         {
             Directory.Delete(Data, true);

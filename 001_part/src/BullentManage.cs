@@ -24,7 +24,7 @@ public class BullentManage : MonoBehaviour {
             InstantParticl();
             // When the score reaches levelScore, the last level sets win and re-enables the info
             // button for replay. Earlier levels advance instead.
-            if (GameData.score>=GameData.levelScore)
+            if (GameData.score==GameData.levelScore)
             {
                 if (GameData.level >= GameData.levelCount)
                 {

@@ -71,7 +71,7 @@ public class GameData : MonoBehaviour{
                 {
                     Debug.Log(dirdata[a]);
                     string[] ssf = dirdata[a].Split(':');
-                    if (!dic.ContainsKey(ssf[0]))
+                    if (!dic.ContainsKey(ssf[0].Split('"')[1]))
                     {
                         dic.Add(ssf[0].Split('"')[1], ssf[1].Split('"')[1]);
                         Debug.Log(ssf[0]+"==="+ssf[1]);

@@ -6,7 +6,7 @@ public class RecoFSM
 {
     private FSMState mInitialFsmState;
     public FSMState mFsmState;
-    private Hashtable mStateMap;
+    private Hashtable mStateMap = new Hashtable();
     private bool mIsRunning;
 
     [MethodImpl(MethodImplOptions.NoInlining)]

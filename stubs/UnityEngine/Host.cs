@@ -142,6 +142,10 @@ namespace UnityEngine
             sb.Append(' ', depth * 2).Append(g.name);
             foreach (var text in g.components.OfType<UI.Text>())
                 if (!text.destroyed && text.enabled) sb.Append(" '").Append(text.text).Append('\'');
+            if (g.transform.position != Vector3.zero) sb.Append(" at ").Append(g.transform.position);
+            foreach (var animator in g.components.OfType<Animator>()) sb.Append(" playing ").Append(animator.state);
+            foreach (var renderer in g.components.OfType<Renderer>())
+                if (renderer.sharedMaterial != null) sb.Append(" material ").Append(renderer.sharedMaterial.name).Append(renderer.enabled ? "" : " (hidden)");
             sb.Append('\n');
             foreach (var child in g.transform.children.ToList()) Describe(child.go, depth + 1, sb);
         }

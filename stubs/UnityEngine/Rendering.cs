@@ -131,7 +131,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        string state;
+        internal string state;
         public void Play(string stateName) { state = stateName; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { state = state }; }
     }

@@ -70,6 +70,9 @@ namespace Ripple.Operation
 					using (HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method), url))
 					{
 						message.Content = MakeContent();
+						// A kept-alive connection that the server is closing can be handed to the
+						// next request, which then fails; one connection per request avoids that.
+						message.Headers.ConnectionClose = true;
 						using (HttpResponseMessage response = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, timeout.Token))
 						{
 							if ((int)response.StatusCode >= 400)
