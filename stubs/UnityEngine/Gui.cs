@@ -45,7 +45,6 @@ namespace UnityEngine
             return Clicked(position);
         }
 
-        public static void Label(Rect position, string text) { Record("label", text, position); }
         public static void Label(Rect position, string text, GUIStyle style) { Record("label", text, position); }
     }
 
@@ -92,7 +91,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 }

@@ -550,18 +550,6 @@ namespace UnityEngine
             timers.Add(new Timer { owner = owner, name = name, due = Time.now + Math.Max(0f, delay), frame = Time.frameCount });
         }
 
-        internal static void Cancel(MonoBehaviour owner, string name)
-        {
-            foreach (var t in timers)
-                if (ReferenceEquals(t.owner, owner) && (name == null || t.name == name)) t.cancelled = true;
-            timers.RemoveAll(t => t.cancelled);
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            return timers.Any(t => !t.cancelled && ReferenceEquals(t.owner, owner) && (name == null || t.name == name));
-        }
-
         internal static void Tick()
         {
             foreach (var t in timers.ToList())

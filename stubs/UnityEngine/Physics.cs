@@ -17,7 +17,6 @@ namespace UnityEngine
             Vector3 a0 = min, a1 = max, b0 = o.min, b1 = o.max;
             return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z;
         }
-        public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
     }
 
     public class Collider : Component
@@ -54,17 +53,13 @@ namespace UnityEngine
         Vector3 dir;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
         public Vector3 origin { get; set; }
-        public Vector3 direction { get { return dir; } set { dir = value.normalized; } }
+        public Vector3 direction { get { return dir; } }
         public Vector3 GetPoint(float distance) { return origin + dir * distance; }
-        public override string ToString() { return "Origin: " + origin + ", Dir: " + dir; }
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics
@@ -114,7 +109,7 @@ namespace UnityEngine
             {
                 if (!Slab(ray, c.bounds, out float t) || t > maxDistance || t >= best) continue;
                 best = t;
-                hitInfo = new RaycastHit { collider = c, distance = t, point = ray.GetPoint(t) };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider != null;
         }
@@ -142,7 +137,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Nothing = 4 }
 
     public class Camera : Behaviour
     {
@@ -207,14 +202,6 @@ namespace UnityEngine
             float dz = far.z - near.z;
             float t = Math.Abs(dz) < 1e-9f ? 0f : (-position.z - near.z) / dz;
             return cameraToWorldMatrix.MultiplyPoint(near + (far - near) * t);
-        }
-
-        public static Camera main
-        {
-            get
-            {
-                return Scene.FindObjects(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c.gameObject.tag == "MainCamera");
-            }
         }
     }
 }

@@ -9,12 +9,12 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20
+        WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4 }
 
     public static partial class Application
     {
@@ -33,7 +33,6 @@ namespace UnityEngine
         public static string bundleIdentifier { get { return "com.braroto.zalravik"; } }
         public static string unityVersion { get { return "5.3.4f1"; } }
         public static int loadedLevel { get { return Host.CurrentScene == null ? -1 : Host.SceneIndex(Host.CurrentScene); } }
-        public static string loadedLevelName { get { return Host.CurrentScene; } }
 
         public static void Quit()
         {
@@ -100,7 +99,6 @@ namespace UnityEngine
         internal static double now;
         public static float time { get { return (float)now; } }
         public static float deltaTime { get; private set; }
-        public static float timeScale { get { return 1f; } }
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 
@@ -109,11 +107,10 @@ namespace UnityEngine
         internal static void Reset() { now = 0; deltaTime = 0; frameCount = 0; }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved }
 
     public struct Touch
     {
-        public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
@@ -132,7 +129,6 @@ namespace UnityEngine
         static readonly object gate = new object();
         static State pending = new State(), current = new State();
         static Vector3 mouse, pendingMouse;
-        static Vector2 touchPosition;
 
         public static int touchCount { get { return current.touches.Count; } }
         public static Touch GetTouch(int index) { return current.touches[index]; }
@@ -146,7 +142,7 @@ namespace UnityEngine
             {
                 pendingMouse = new Vector3(x, Host.screenHeight - y, 0);
                 pending.mouseDown = true;
-                pending.touches.Add(new Touch { position = pendingMouse, phase = TouchPhase.Began });
+                pending.touches.Add(new Touch { phase = TouchPhase.Began });
             }
         }
 
@@ -155,8 +151,7 @@ namespace UnityEngine
             lock (gate)
             {
                 var delta = new Vector2(dx, dy);
-                touchPosition += delta;
-                pending.touches.Add(new Touch { position = touchPosition, deltaPosition = delta, phase = TouchPhase.Moved });
+                pending.touches.Add(new Touch { deltaPosition = delta, phase = TouchPhase.Moved });
             }
         }
 
@@ -168,7 +163,7 @@ namespace UnityEngine
             {
                 current = pending;
                 pending = new State();
-                if (current.mouseDown) { mouse = pendingMouse; touchPosition = mouse; }
+                if (current.mouseDown) { mouse = pendingMouse; }
             }
         }
 
@@ -181,7 +176,6 @@ namespace UnityEngine
                 pending = new State();
                 current = new State();
                 mouse = pendingMouse = Vector3.zero;
-                touchPosition = new Vector2(0, 0);
             }
         }
     }
@@ -190,7 +184,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { Write(message); }
         public static void Log(object message, Object context) { Write(message); }
-        public static void LogWarning(object message) { Write("Warning: " + message); }
         public static void LogError(object message) { Write("Error: " + message); }
         public static void LogError(object message, Object context) { Write("Error: " + message); }
         static void Write(object message) { Console.Out.WriteLine(message == null ? "Null" : message.ToString()); }

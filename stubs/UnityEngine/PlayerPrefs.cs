@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: PlayerPrefs kept in persistentDataPath/playerprefs.txt (one escaped key=value a line), read on every call.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -17,15 +16,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) => Read().TryGetValue(key, out var value) ? value : defaultValue;
 
         public static void SetString(string key, string value) => Change(prefs => prefs[key] = value ?? "");
-
-        public static int GetInt(string key, int defaultValue = 0)
-            => Read().TryGetValue(key, out var value) && int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : defaultValue;
-
-        public static void SetInt(string key, int value) => SetString(key, value.ToString(CultureInfo.InvariantCulture));
-
-        public static bool HasKey(string key) => Read().ContainsKey(key);
-
-        public static void Save() { }
 
         private static Dictionary<string, string> Read()
         {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
@@ -12,18 +12,11 @@ namespace UnityEngine
     public struct Color
     {
         public float r, g, b, a;
-        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color black { get { return new Color(0, 0, 0, 1); } }
         public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
         static byte B(float v) { return (byte)Math.Round(Math.Clamp(v, 0f, 1f) * 255f); }
         public static implicit operator Color32(Color c) { return new Color32(B(c.r), B(c.g), B(c.b), B(c.a)); }
-        public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
-        public static bool operator !=(Color x, Color y) { return !(x == y); }
-        public override bool Equals(object o) { return o is Color c && this == c; }
-        public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
-        public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
     }
 
     public struct Color32
@@ -31,11 +24,10 @@ namespace UnityEngine
         public byte r, g, b, a;
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-        public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
     }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum FilterMode { Bilinear = 1 }
+    public enum TextureWrapMode { Clamp = 1 }
 
     public class Texture : Object
     {
@@ -60,9 +52,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-        readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-
         public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source)
         {
@@ -70,17 +59,16 @@ namespace UnityEngine
             color = source.color;
             mainTexture = source.mainTexture;
             name = source.name;
-            offsets = new Dictionary<string, Vector2>(source.offsets);
-            scales = new Dictionary<string, Vector2>(source.scales);
+            textureOffsets = new Dictionary<string, Vector2>(source.textureOffsets);
+            textureScales = new Dictionary<string, Vector2>(source.textureScales);
         }
 
         public Shader shader { get; set; }
         public Color color { get; set; } = Color.white;
         public Texture mainTexture { get; set; }
-        public void SetTextureOffset(string name, Vector2 offset) { offsets[name] = offset; }
-        public void SetTextureScale(string name, Vector2 scale) { scales[name] = scale; }
-        public Vector2 GetTextureOffset(string name) { return offsets.TryGetValue(name, out var v) ? v : new Vector2(0, 0); }
-        public Vector2 GetTextureScale(string name) { return scales.TryGetValue(name, out var v) ? v : new Vector2(1, 1); }
+        internal readonly Dictionary<string, Vector2> textureOffsets = new Dictionary<string, Vector2>(), textureScales = new Dictionary<string, Vector2>();
+        public void SetTextureOffset(string name, Vector2 offset) { textureOffsets[name] = offset; }
+        public void SetTextureScale(string name, Vector2 scale) { textureScales[name] = scale; }
     }
 
     public sealed class Mesh : Object
@@ -97,7 +85,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public class Renderer : Component
@@ -106,7 +93,7 @@ namespace UnityEngine
         bool instanced;
 
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get { return shared; } set { shared = value; instanced = false; } }
+        public Material sharedMaterial { get { return shared; } }
         public Material material
         {
             get
@@ -139,8 +126,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         bool playing;
-        internal int plays;
         public bool isPlaying { get { return playing && enabled && gameObject != null && gameObject.activeInHierarchy; } }
-        public void Play() { plays++; playing = true; }
+        public void Play() { playing = true; }
     }
 }

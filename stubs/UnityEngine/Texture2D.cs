@@ -5,7 +5,7 @@ using StbImageWriteSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture2D : Texture
     {
@@ -37,8 +37,6 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
-        public void SetPixels(Color[] colors) => SetPixels(0, 0, w, h, colors);
-
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             CheckBlock(x, y, blockWidth, blockHeight);
@@ -58,15 +56,9 @@ namespace UnityEngine
             return result;
         }
 
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-
-        public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)];
-
         public void Apply() { }
 
         public void Apply(bool updateMipmaps) { }
-
-        public byte[] EncodeToJPG() => EncodeToJPG(75);
 
         public byte[] EncodeToJPG(int quality) => Encode((writer, data, stream) => writer.WriteJpg(data, w, h, ColorComponents.RedGreenBlueAlpha, stream, Math.Clamp(quality, 1, 100)));
 

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: WWW fetches an http(s) address, a file:// address or a plain path on a background task; WWWForm builds its POST body.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -12,10 +11,9 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { PooledConnectionLifetime = TimeSpan.Zero });
-        private readonly CancellationTokenSource cancel = new CancellationTokenSource();
         private volatile bool done;
         private long received, length = -1;
         private byte[] data = new byte[0];
@@ -59,8 +57,6 @@ namespace UnityEngine
             }
         }
 
-        public void Dispose() => cancel.Cancel();
-
         private async Task Fetch(byte[] body, string contentType)
         {
             try
@@ -69,10 +65,6 @@ namespace UnityEngine
                     await Download(body, contentType).ConfigureAwait(false);
                 else
                     ReadFile();
-            }
-            catch (OperationCanceledException) when (cancel.IsCancellationRequested)
-            {
-                failure = "aborted";
             }
             catch (HttpRequestException e)
             {
@@ -93,13 +85,13 @@ namespace UnityEngine
                 request.Content = new ByteArrayContent(body);
                 request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
             }
-            using var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancel.Token).ConfigureAwait(false);
+            using var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
             Interlocked.Exchange(ref length, response.Content.Headers.ContentLength ?? -1);
-            using var stream = await response.Content.ReadAsStreamAsync(cancel.Token).ConfigureAwait(false);
+            using var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
             var answer = new MemoryStream();
             var chunk = new byte[16384];
             int n;
-            while ((n = await stream.ReadAsync(chunk, cancel.Token).ConfigureAwait(false)) > 0)
+            while ((n = await stream.ReadAsync(chunk).ConfigureAwait(false)) > 0)
             {
                 answer.Write(chunk, 0, n);
                 Interlocked.Add(ref received, n);
@@ -133,8 +125,6 @@ namespace UnityEngine
         private readonly string boundary = "unity" + Guid.NewGuid().ToString("N");
 
         public void AddField(string fieldName, string value) => fields.Add((fieldName, value ?? ""));
-
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(CultureInfo.InvariantCulture));
 
         public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
             => files.Add((fieldName, contents ?? new byte[0], fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream"));
