@@ -151,7 +151,6 @@ public class CloudTests : SceneTest
     public void CloudMatchDownloadsKeyAndContentAndLoadsTheModel()
     {
         TestServer server = Server;
-        Scenes.WebClip = server.Url + "/web.mp4";
         server.Text("/reco", Match(server.Url, "cloudcard"));
         server.Bytes("/keys", Zip("cloudcard.db", "key data"));
         server.Bytes("/content.zip", Zip("cloudcard.unity3d", "assets/cloud/cloudmodel.prefab\n"));
@@ -189,7 +188,6 @@ public class CloudTests : SceneTest
     public void CloudErrorPathsLeaveTheirState()
     {
         TestServer server = Server;
-        Scenes.WebClip = server.Url + "/web.mp4";
         Host.LoadScene("video");
         Frames(2);
         CloudReco reco = new CloudReco(null);
@@ -227,7 +225,6 @@ public class CloudTests : SceneTest
     public void RecoFsmMovesBetweenItsStates()
     {
         TestServer server = Server;
-        Scenes.WebClip = server.Url + "/web.mp4";
         Host.LoadScene("video");
         Frames(2);
         OauthResult.setResult("{}");

@@ -32,6 +32,7 @@ public abstract class SceneTest : IDisposable
         Environment.SetEnvironmentVariable("ZALRAVIK_DATA", Data);
         Environment.SetEnvironmentVariable("unityPlay", null);
         Environment.SetEnvironmentVariable("hostUrl", null);
+        Scenes.WebClip = Server.Url + "/web.mp4";
         Scenes.AppKey = "test-key";
         Scenes.Secret = "test-secret";
         Host.Reset();

@@ -27,7 +27,6 @@ public class VideoTests : SceneTest
     {
         TestServer server = Server;
         server.Bytes("/web.mp4", Encoding.UTF8.GetBytes("web clip"));
-        Scenes.WebClip = server.Url + "/web.mp4";
 
         Host.LoadScene("video");
         Frames(2);
