@@ -100,7 +100,7 @@ public static class Program
                 break;
             case "press":
                 GameObject button = GameObject.Find(words[1]);
-                if (button == null || button.GetComponent<Button>() == null)
+                if (button == null || button.GetComponent<Button>() == null || !button.GetComponent<Button>().enabled)
                 {
                     Console.WriteLine("no active button " + words[1]);
                 }

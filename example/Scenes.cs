@@ -108,9 +108,11 @@ public static class Scenes
         GameObject content = Child(Rig().transform.FindChild("modleTarget").gameObject, "ufoContent", typeof(ZalraVikObjectMonoBehaviour));
         GameObject game = Child(content, "ufoGame", typeof(GameManage), typeof(AudioSource), typeof(DragExample));
         GameObject pos = Child(game, "Pos");
+        // UFOs come in from between the turret and the camera, on its line of sight to the turret,
+        // so a bullet fired at a tapped point meets them in flight.
         for (int i = 0; i < 4; i++)
         {
-            Child(pos, "p" + i).transform.localPosition = new Vector3(-15f + 10f * i, 10f, 40f);
+            Child(pos, "p" + i).transform.localPosition = new Vector3(-10f, 60f, -10f) * (1f + 0.25f * i);
         }
         GameObject head = Child(Child(game, "Gun"), "launcher_head");
         // The bullet flies along its local -z, so the muzzle faces back.

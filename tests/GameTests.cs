@@ -282,6 +282,15 @@ public class GameTests : SceneTest, IDisposable
     }
 
     [Fact]
+    public void UfoTapOffAUfoFiresABulletThatMeetsItInFlight()
+    {
+        GameObject game = StartUfoGame();
+        Host.Click(100, 100);
+        FramesUntil(() => GameData.score == 1, 300);
+        Assert.Equal(1, GameData.b_count);
+    }
+
+    [Fact]
     public void UfoLevelsEndAtLevelCountWithAWin()
     {
         GameData.levelScore = 1;
