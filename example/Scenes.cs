@@ -123,12 +123,14 @@ public static class Scenes
     static void Targets()
     {
         GameObject canvas = new GameObject("Canvas");
+        canvas.AddComponent<EasyGesture>();
         Child(canvas, "Text", typeof(Text));
         Rig();
 
         GameObject bullet = Asset("bullet", typeof(Bullets), typeof(BoxCollider));
         Player player = new GameObject("Player").AddComponent<Player>();
         player.bullet = bullet;
+        player.gameObject.AddComponent<DragExample>().launcher_head = player.gameObject;
         Child(player.gameObject, "bullent").transform.localPosition = new Vector3(0f, -1.2f, 0f);
         Child(canvas, "fire", typeof(Button)).GetComponent<Button>().onClick.AddListener(player.SendBullet);
 

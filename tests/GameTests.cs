@@ -391,9 +391,12 @@ public class GameTests : SceneTest, IDisposable
         return Find<ConctrolTarget>("targetGame");
     }
 
+    /// <summary>Aims the Player at the target at x, 30 ahead, by a drag (10° a pixel), then fires.</summary>
     static void Shoot(float x)
     {
-        Child("Player").transform.position = new Vector3(x, 0, 0);
+        Vector3 forward = Child("Player").transform.forward;
+        Host.Drag((float)((Math.Atan2(x, 30) - Math.Atan2(forward.x, forward.z)) * 180 / Math.PI / 10), 0);
+        Frames(1);
         Find<Button>("Canvas/fire").onClick.Invoke();
     }
 
