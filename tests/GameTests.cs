@@ -118,32 +118,44 @@ public class GameTests : SceneTest, IDisposable
         Assert.Null(Child("Canvas/proText"));
     }
 
+    [Fact]
+    public void ModelModeShowsAFailedLoadWithoutTheModelUI()
+    {
+        Environment.SetEnvironmentVariable("unityPlay", server.Url + "/bundles/missing.unity3d");
+        Host.LoadScene("ufo");
+        Text proText = Find<BraroTo>("BraroTo").proText;
+        FramesUntil(() => proText.text == "加载失败");
+        Frames(2);
+        Assert.Null(Child("Canvas/modelUI"));
+        Assert.True(proText.gameObject.activeSelf);
+        Assert.Equal("加载失败", proText.text);
+    }
+
     // ---- J8 game settings ----
 
     [Fact]
     public void SettingsFromTheGameServerReplaceTheDefaults()
     {
-        server.Text(SettingsPath, Settings);
+        server.Text(SettingsPath, Settings.Replace("\"UFOspeed1\":\"4\"", "\"UFOspeed1\":\"4.5\"").Replace("\"creatEnemyTime1\":\"2\"", "\"creatEnemyTime1\":\"1.5\""));
         Environment.SetEnvironmentVariable("hostUrl", server.Url);
         Host.LoadScene("ufo");
         FramesUntil(() => GameData.bullentSpeed == 30);
         Assert.Equal(new[] { 15, 8, 2, 3 }, new[] { GameData.maxb_count, GameData.maxEnemyCount, GameData.levelCount, GameData.levelScore });
-        Assert.Equal(new float[] { 4, 6, 7 }, GameData.UFOspeed);
-        Assert.Equal(new float[] { 2, 4, 3 }, GameData.creatEnemyTime);
+        Assert.Equal(new float[] { 4.5f, 6, 7 }, GameData.UFOspeed);
+        Assert.Equal(new float[] { 1.5f, 4, 3 }, GameData.creatEnemyTime);
         Assert.Contains(server.Requests, r => r.path == SettingsPath && r.body == "url=UFO_Game");
     }
 
     /// <summary>
     /// The parser splits the text at braces and commas, then each pair at its colon, and takes the
-    /// text between the quotes; the values are parsed as integers one key after another, so a bad
-    /// value keeps the defaults from that key on.
+    /// text between the quotes; the values are parsed one key after another (counts as integers,
+    /// speeds and times as numbers), so a bad value keeps the defaults from that key on.
     /// </summary>
     [Theory]
     [InlineData("hostUrl unset", 0)]
     [InlineData("error status", 0)]
     [InlineData("unquoted number", 0)]
     [InlineData("missing levelScore", 1)]
-    [InlineData("fractional speed", 2)]
     [InlineData("spaces, newlines and an unknown key", 3)]
     [InlineData("repeated key", 3)]
     public void SettingsParserTakesQuotedIntegersKeyByKey(string answer, int applied)
@@ -160,9 +172,6 @@ public class GameTests : SceneTest, IDisposable
                 break;
             case "missing levelScore":
                 server.Text(SettingsPath, Settings.Replace("\"levelScore\":\"3\",", ""));
-                break;
-            case "fractional speed":
-                server.Text(SettingsPath, Settings.Replace("\"UFOspeed1\":\"4\"", "\"UFOspeed1\":\"4.5\""));
                 break;
             case "repeated key":
                 server.Text(SettingsPath, Settings.Replace("}", ",\"levelScore\":\"9\"}"));
@@ -530,8 +539,7 @@ public class GameTests : SceneTest, IDisposable
         Frames(2);
         GameObject back = Child("back");
         Press("拍照");
-        string prefix = Application.dataPath + "\\ScreenShot";
-        string shot = Assert.Single(Directory.GetFiles(Path.GetDirectoryName(Application.dataPath)), f => f.StartsWith(prefix) && f.EndsWith(".png"));
+        string shot = Assert.Single(Directory.GetFiles(Application.persistentDataPath, "ScreenShot*.png"));
         Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(shot).Take(4));
 
         Frames(1);

@@ -42,8 +42,8 @@ public class BraroTo : MonoBehaviour
 			GameObjManger.restsm.gameObject.SetActive(false);
 			Debug.Log("Load:"+modeID);
 			string path = modeID;
-			// StartCoroutine runs up to the first yield at once, so bundle is assigned before
-			// Update reads it.
+			// StartCoroutine runs up to the first yield at once, so bundle is assigned, or modeID is
+			// back to "0" for an address that is not absolute, before Update reads it.
 			StartCoroutine(LoadGameObject(path));
 		}
 	}
@@ -80,10 +80,21 @@ public class BraroTo : MonoBehaviour
     IEnumerator LoadGameObject(string path)
     {
 
-        // Uri throws if path is not an absolute address.
-        Uri uri = new Uri(path);
-        bundle = new WWW(uri.AbsoluteUri);
-        yield return bundle;
+        // A path that is not an absolute address, or an answer that is no asset bundle, fails the load.
+        Uri uri;
+        if (Uri.TryCreate(path, UriKind.Absolute, out uri))
+        {
+            bundle = new WWW(uri.AbsoluteUri);
+            yield return bundle;
+        }
+        if (bundle == null || bundle.assetBundle == null)
+        {
+            modeID = "0";
+            modeleui.SetActive(false);
+            proText.gameObject.SetActive(true);
+            proText.text = "加载失败";
+            yield break;
+        }
         Instantiate(bundle.assetBundle.mainAsset);
         // Unload(false) frees the bundle but keeps the instantiated model.
         bundle.assetBundle.Unload(false);

@@ -55,7 +55,7 @@ public class ConctrolTarget : MonoBehaviour {
             case 2:
                 // Level 2: the row starts far to the left and slides right at 5 units/s.
                 t_speed = 5f;
-                left.transform.rotation = new Quaternion(0, 0, 0, 0);
+                left.transform.rotation = Quaternion.identity;
                 left.transform.localPosition = new Vector3(-17f, -1.2f, 30f);
                 mid.transform.localPosition = new Vector3(-20f, -1.2f, 30f);
                 right.transform.localPosition = new Vector3(-23f, -1.2f, 30f);
@@ -63,6 +63,7 @@ public class ConctrolTarget : MonoBehaviour {
             case 3:
                 // Level 3: targets start 10 units up and drop one after another.
                 t_speed = 5f;
+                t_speed2 = t_speed3 = 0;
                 left.transform.localPosition = new Vector3(-3, 10f, 30f);
                 mid.transform.localPosition = new Vector3(0, 10f, 30f);
                 right.transform.localPosition = new Vector3(3f, 10f, 30f);

@@ -65,7 +65,8 @@ public class ControlModle : MonoBehaviour {
                 show = false;
                 string screenshotFilename = "ScreenShot" + System.DateTime.Now.ToString() + ".png";
                 screenshotFilename = screenshotFilename.Replace(" ", string.Empty).Replace(":", string.Empty).Replace("/", string.Empty);
-                string filename = Application.dataPath + "\\" + screenshotFilename;
+                // On a device Unity writes a bare file name under persistentDataPath.
+                string filename = screenshotFilename;
                 Application.CaptureScreenshot(filename);
                 this.Invoke("SHOW", 1f);
                
@@ -74,7 +75,7 @@ public class ControlModle : MonoBehaviour {
             {
                 // Puts the character back at (0,0,5) and plays Idle.
                 transform.position = new Vector3(0, 0, 5);
-                transform.rotation = new Quaternion(0, 0, 0, 0);
+                transform.rotation = Quaternion.identity;
                 speed = 0;
                 transform.GetComponent<Animator>().Play("Idle");
             }

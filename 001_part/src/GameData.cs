@@ -88,15 +88,15 @@ public class GameData : MonoBehaviour{
      levelCount=    int.Parse(dic["levelCount"]);
      //每个级别打靶数
     levelScore=     int.Parse(dic["levelScore"]);
-    // Speeds and times are parsed as integers, so fractional values fail to parse.
-    float speed1 = int.Parse(dic["UFOspeed1"]);
-    float speed2 = int.Parse(dic["UFOspeed2"]);
-    float speed3 = int.Parse(dic["UFOspeed3"]);
+    // Speeds and times may be fractional.
+    float speed1 = float.Parse(dic["UFOspeed1"]);
+    float speed2 = float.Parse(dic["UFOspeed2"]);
+    float speed3 = float.Parse(dic["UFOspeed3"]);
     //靶子运动级别
     UFOspeed = new float[3] { speed1, speed2, speed3 };
- float time1 = int.Parse(dic["creatEnemyTime1"]);
-    float time2 = int.Parse(dic["creatEnemyTime2"]);
-    float time3 = int.Parse(dic["creatEnemyTime3"]);
+ float time1 = float.Parse(dic["creatEnemyTime1"]);
+    float time2 = float.Parse(dic["creatEnemyTime2"]);
+    float time3 = float.Parse(dic["creatEnemyTime3"]);
     //Creat级别
     creatEnemyTime = new float[3] {time1,time2,time3};
     Debug.Log(bullentSpeed + "ff" + maxb_count + "ff" + maxEnemyCount);
