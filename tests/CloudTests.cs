@@ -215,6 +215,15 @@ public class CloudTests : SceneTest
         Assert.Empty(Directory.GetFiles(Host.PersistentDataPath, "x.*", SearchOption.AllDirectories));
         Assert.Empty(Directory.GetFiles(Path.Combine(Host.PersistentDataPath, "ZalraVikCloud")));
 
+        server.Text("/reco", "");
+        Assert.Equal(CloudReco.CLOUD_STATE.STATE_FAILD, Run("cloudcard", Accepted(server.Url, "tok")));
+
+        server.Text("/reco", Match(server.Url, "bad"));
+        server.Bytes("/keys", Zip("bad.db", "key data"));
+        server.Bytes("/content.zip", Encoding.UTF8.GetBytes("not a zip"));
+        Assert.Equal(CloudReco.CLOUD_STATE.STATE_FAILD, Run("cloudcard", Accepted(server.Url, "tok")));
+        Assert.False(File.Exists(Path.Combine(Host.PersistentDataPath, "AssetBundles", "unity3dlist.txt")));
+
         int asked = Count(server, "/reco");
         Assert.Equal(CloudReco.CLOUD_STATE.STATE_NULL, Run(null, Accepted(server.Url, "tok")));
         Assert.Equal(CloudReco.CLOUD_STATE.STATE_NULL, Run("cloudcard", "{\"apis\":{\"recognize\":{\"recognize\":\"" + server.Url + "/reco\"}}}"));
@@ -254,5 +263,14 @@ public class CloudTests : SceneTest
         Assert.Equal("CloudRecoState", Step(false, true));
         Step(false, true);
         Assert.Equal("StableTestState", Step(false, true));
+
+        // An empty answer from the recognition server ends the cloud step too.
+        OauthResult.setResult(Accepted(server.Url, "tok"));
+        server.Text("/reco", "");
+        See("card1");
+        CloudRecoState cloud = new CloudRecoState();
+        cloud.resumeState();
+        FramesUntil(() => cloud.process(frame, false, mono) && cloud.getFSMStateResult() != FSMState.FSMStateResult.FSMStateProcessing);
+        Assert.Equal(FSMState.FSMStateResult.FSMStateSuccess, cloud.getFSMStateResult());
     }
 }

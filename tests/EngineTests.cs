@@ -102,8 +102,10 @@ public class EngineTests : SceneTest
         See(null);
         Frames(3);
         Assert.Null(manager.GetVisibleTarget());
-        Assert.False(video.activeSelf);
         Assert.True(engine.cloudReco.count > 0);
+        // A loss shorter than half a second keeps the content shown.
+        Assert.True(video.activeSelf);
+        FramesUntil(() => !video.activeSelf);
     }
 
     [Fact]

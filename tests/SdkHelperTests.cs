@@ -17,7 +17,8 @@ public class SdkHelperTests : SceneTest
         byte[] bytes = Enumerable.Range(0, 5000).Select(i => (byte)(i * 7)).ToArray();
         File.WriteAllBytes(source, bytes);
         ZalraVikFileUtil.ZipFile(source, Path.Combine(Data, "packed.zip"), "source.bin");
-        ZalraVikFileUtil.DecompressFile(Path.Combine(Data, "packed.zip"), Path.Combine(Data, "unpacked.bin"));
+        Assert.True(ZalraVikFileUtil.DecompressFile(Path.Combine(Data, "packed.zip"), Path.Combine(Data, "unpacked.bin")));
+        Assert.False(ZalraVikFileUtil.DecompressFile(Path.Combine(Data, "missing.zip"), Path.Combine(Data, "none.bin")));
         Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(Data, "unpacked.bin")));
 
         File.WriteAllText(Path.Combine(Data, "lines.txt"), "ab\ncd\nef\n");

@@ -69,6 +69,7 @@ public class VideoTests : SceneTest
         // The 200x100 error image fits the smaller of x and z: (200/100 * 1, 0, 1).
         Assert.Equal(new Vector3(2f, 0f, 1f), video.localScale);
         Assert.Equal(1, Count(server, "/missing.mp4"));
+        Assert.NotSame(error, GameObject.Find("ZalraVikCamera/modleTarget").transform.FindChild("localContent/video").GetComponent<Renderer>().sharedMaterial.mainTexture);
 
         See(null);
         FramesUntil(() => !video.gameObject.activeInHierarchy);
@@ -78,11 +79,28 @@ public class VideoTests : SceneTest
         Assert.Equal(new Vector3(1f, 0f, 1f), video.localScale);
     }
 
+    [Fact]
+    public void AClosedPlayerOpensItsClipAgain()
+    {
+        Host.LoadScene("video");
+        Frames(2);
+        string clip = Path.Combine(Host.TemporaryCachePath, "local.mp4");
+        VideoPlayerForAndroid player = new VideoPlayerForAndroid(GameObject.Find("ZalraVikCamera/modleTarget").transform.FindChild("localContent/video").GetComponent<VideoPlayer>());
+        player.Open(clip);
+        player.Play();
+        FramesUntil(NativeIsPlaying);
+        player.Close();
+        player.Open(clip);
+        player.Play();
+        FramesUntil(NativeIsPlaying);
+    }
+
     [Theory]
     [InlineData("local.mp4", 0)]
     [InlineData("HTTP://127.0.0.1/web.mp4", 1)]
     [InlineData(null, 2)]
     [InlineData("://clip.mp4", 2)]
+    [InlineData("https://127.0.0.1/web.mp4", 2)]
     public void VideoTypeOfAPath(string path, int type)
     {
         Assert.Equal(type, new VideoPlayerForAndroid(null).GetVideoType(path));

@@ -94,7 +94,7 @@ public abstract class BaseVideoPlayer
 		} else if (path.StartsWith("http://", System.StringComparison.CurrentCultureIgnoreCase)) {
 			return 1;
 		}
-		bool isFile = !path.StartsWith ("://");
+		bool isFile = !path.Contains ("://");
 		if (isFile) {
 			return 0;
 		}

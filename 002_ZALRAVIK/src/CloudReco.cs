@@ -107,7 +107,7 @@ public class CloudReco
                 return;
             }
             // The response body is read from the file the request wrote to disk. An empty body
-            // leaves state at STATE_PROCESS.
+            // counts as a failure.
             string data = System.IO.File.ReadAllText(requestEntry.responseFile);
 
             if (!"".Equals(data) && data != null)
@@ -140,6 +140,10 @@ public class CloudReco
                     LogUtil.Log("cloud success", null);
                 }
                 LogUtil.Log("cloudReco: " + data, null);
+            }
+            else
+            {
+                state = CLOUD_STATE.STATE_FAILD;
             }
         });
         Single<Ripple.Operation.Queue>.instance().Add(request, false);
@@ -295,8 +299,13 @@ public class CloudReco
             // downloaded again next time.
             ZalraVikFileUtil.saveByte(package, zipPath);
             System.IO.File.Delete(requestEntry.responseFile);
-            ZalraVikFileUtil.DecompressFile(zipPath, tarPath);
+            bool unpacked = ZalraVikFileUtil.DecompressFile(zipPath, tarPath);
             ZalraVikFileUtil.deleteFile(zipPath);
+            if (!unpacked)
+            {
+                state = CLOUD_STATE.STATE_FAILD;
+                return ;
+            }
 
             ZalraVikUtils.updateU3DList(targetID, sourceId);
 
@@ -364,8 +373,13 @@ public class CloudReco
             ZalraVikFileUtil.saveByte(resPackage, Path.Combine(path, targetID + ".zip"));
             System.IO.File.Delete(requestEntry.responseFile);
             string tarPath = Path.Combine(path, targetID + ".db");
-            ZalraVikFileUtil.DecompressFile(Path.Combine(path, targetID + ".zip"), tarPath);
+            bool unpacked = ZalraVikFileUtil.DecompressFile(Path.Combine(path, targetID + ".zip"), tarPath);
             ZalraVikFileUtil.deleteFile(Path.Combine(path, targetID + ".zip"));
+            if (!unpacked)
+            {
+                state = CLOUD_STATE.STATE_FAILD;
+                return ;
+            }
             // The bundle download is chained only after the key file has been extracted, so it
             // always follows a successful key fetch.
             downLoadUnityPackage(cloud);

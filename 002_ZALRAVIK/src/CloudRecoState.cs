@@ -161,6 +161,8 @@ public class CloudRecoState : FSMState {
 					}
 					ZalraVikEngine.Log ("cloud success");
 				}
+			} else {
+				hasRequest = true;
 			}
 			ZalraVikEngine.Log (w.text);
 		}
@@ -202,8 +204,12 @@ public class CloudRecoState : FSMState {
 					ZalraVikFileUtil.saveByte(w.bytes, Path.Combine (dirPath, itemId + ".zip"));
 					// The zip is kept until it is unpacked, and the version is recorded only after
 					// unpacking, so the notice goes out after the bundle is on disk.
-					ZalraVikFileUtil.DecompressFile (Path.Combine (dirPath, itemId + ".zip"), Path.Combine (dirPath, itemId + ".unity3d"));
+					bool unpacked = ZalraVikFileUtil.DecompressFile (Path.Combine (dirPath, itemId + ".zip"), Path.Combine (dirPath, itemId + ".unity3d"));
 					ZalraVikFileUtil.deleteFile (Path.Combine (dirPath, itemId + ".zip"));
+					if (!unpacked) {
+						hasRequest = true;
+						yield break;
+					}
 					ZalraVikUtils.updateU3DList (itemId, version);
 					mo.SendMessage ("OnCloudSuccess", itemId,  SendMessageOptions.DontRequireReceiver);
 				}
@@ -245,8 +251,12 @@ public class CloudRecoState : FSMState {
 				Directory.CreateDirectory (path);
 			}
 			ZalraVikFileUtil.saveByte(w.bytes, Path.Combine (path, key + ".zip"));
-			ZalraVikFileUtil.DecompressFile (Path.Combine (path, key + ".zip"), Path.Combine (path, key + ".db"));
+			bool unpacked = ZalraVikFileUtil.DecompressFile (Path.Combine (path, key + ".zip"), Path.Combine (path, key + ".db"));
 			ZalraVikFileUtil.deleteFile (Path.Combine (path, key + ".zip"));
+			if (!unpacked) {
+				hasRequest = true;
+				yield break;
+			}
 			// After the key package is stored, the same response drives the bundle download.
 			mo.StartCoroutine (downLoadUnityPackage(cloud, mo));
 			ZalraVikEngine.Log ( "getKey: "+ w.text);

@@ -51,7 +51,8 @@ public class VideoPlayer : MonoBehaviour {
     {
         if (m_mLoad == null)
         {
-            m_mLoad = Resources.Load<Material>("Materials/ZALRAVIK_LOADING");
+            // Each player gets its own copy, so one player's error image stays on that player.
+            m_mLoad = new Material(Resources.Load<Material>("Materials/ZALRAVIK_LOADING"));
         }
 
         if (m_mPlay == null)

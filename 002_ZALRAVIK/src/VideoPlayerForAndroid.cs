@@ -48,6 +48,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
     static extern System.IntPtr GetRenderEventFunc();
 
     private int nativeTextureID;
+    private string openedResource;
     private int isDoOpen;
 
     private int FPS;
@@ -89,6 +90,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
     public override int Stop()
     {
         Android_Video_CMD2("stop");
+        nativeTextureID = 0;
         return 0;
     }
 
@@ -101,8 +103,9 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
         m_gameObject.PlayMaterial.mainTexture = m_movieTexture;
 
         LogUtil.Log("-----ZalraVik nativeTextureID------------"+nativeTextureID);
-        if(nativeTextureID == 0 || nativeTextureID != GetCurrTextureID()){
+        if(nativeTextureID == 0 || nativeTextureID != GetCurrTextureID() || resource != openedResource){
             nativeTextureID =  m_movieTexture.GetNativeTextureID();
+            openedResource = resource;
             Android_Video_CMD2("pause");
             Android_Video_CMD2("reset");
             CreateMediaPlayerOnTextureId(nativeTextureID);
@@ -153,6 +156,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
     public override int Close()
     {
         Android_Video_CMD2("reset");
+        nativeTextureID = 0;
         return 0;
     }
 
@@ -254,6 +258,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
         {
             LogUtil.Log("VideoPlayerError unpacking '" + destinationPath + "'");
         }
+        www.Dispose();
     }
 
     public override bool IsNeedBindingTextureId(){

@@ -25,12 +25,12 @@ public class VideoPlayerForMAC : BaseVideoPlayer
     static extern bool OSX_Video_Update(int textureID);
 
     [DllImport("ZalraVikVideoPlayer", EntryPoint = "OS_Video_Update_buffer")]
-    [return: MarshalAs(UnmanagedType.I1)]
+    [return: MarshalAs(UnmanagedType.I4)]
     static extern int OSX_Video_Update_buffer(IntPtr colors32);
 
 
     [DllImport("ZalraVikVideoPlayer", EntryPoint = "OS_Video_Get_Size")]
-    [return: MarshalAs(UnmanagedType.I1)]
+    [return: MarshalAs(UnmanagedType.I4)]
     static extern int OSX_Video_Get_Size(IntPtr info);
 
 
@@ -63,7 +63,7 @@ public class VideoPlayerForMAC : BaseVideoPlayer
     /// </summary>
     static VideoPlayerForMAC last_video_player;
 
-    private bool m_isFirstOpenForMac = false;
+    private bool m_isFirstOpenForMac = true;
     private bool m_is_mainTexture = false;
 
     private int SkipNum;
@@ -110,6 +110,7 @@ public class VideoPlayerForMAC : BaseVideoPlayer
     public override int Stop()
     {
         OSX_Video_CMD("close");
+        is_video_opened = false;
         return (int) 0;
     }
 
@@ -167,6 +168,7 @@ public class VideoPlayerForMAC : BaseVideoPlayer
     public override int Close()
     {
         OSX_Video_CMD("close");
+        is_video_opened = false;
         return (int)0;
     }
 

@@ -15,14 +15,14 @@ public class VideoPlayerForiOS: BaseVideoPlayer
     [return:MarshalAs(UnmanagedType.I1)]
     private static extern bool OS_Video_Update(int textureID);
     [DllImport ("__Internal", EntryPoint="OS_Video_Update_buffer")]
-    [return:MarshalAs(UnmanagedType.I1)]
+    [return:MarshalAs(UnmanagedType.I4)]
     private static extern int OS_Video_Update_buffer(System.IntPtr colors32);
     [DllImport ("__Internal", EntryPoint="OS_Video_Get_Size")]
-    [return:MarshalAs(UnmanagedType.I1)]
+    [return:MarshalAs(UnmanagedType.I4)]
     private static extern int OS_Video_Get_Size(System.IntPtr info);
 
 	private bool is_video_opened = false;
-	private bool use_native =true;
+	private bool use_native =false;
 	private Color32[] _video_color_arrays;
 	private int texture_w = 0;
 	private int texture_h = 0;
@@ -32,7 +32,7 @@ public class VideoPlayerForiOS: BaseVideoPlayer
 	private int skip_first_frame_count=0;// for android first frame bug
 	private bool create_texture_bool=false;
 	private static VideoPlayerForiOS last_video_player;
-	bool  m_isFirstOpenForMac=false;
+	bool  m_isFirstOpenForMac=true;
 	bool m_is_mainTexture = false;
 	private int SkipNum;
 	private static bool changeTagretBool;
@@ -127,6 +127,7 @@ public class VideoPlayerForiOS: BaseVideoPlayer
 	public override int Close()
 	{
 		OS_Video_CMD ("close");
+		is_video_opened=false;
 		return 0;
 	}
 	 

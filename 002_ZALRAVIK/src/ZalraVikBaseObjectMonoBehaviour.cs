@@ -6,7 +6,7 @@ public class ZalraVikBaseObjectMonoBehaviour : MonoBehaviour
 
     private bool visible; //当前显示标志
     private float timeTrackingLost;//离上次丢失跟踪经历的时间
-    private float remainVisibleSeconds;//丢失跟踪时，经历的时间少于remainVisibleSeconds时，强行显示，否则设置为不显示
+    private float remainVisibleSeconds = 0.5f;//丢失跟踪时，经历的时间少于remainVisibleSeconds时，强行显示，否则设置为不显示
     private bool visibleOrRemain;//visible为真时，或者丢失跟踪时间不超过一定时长时，置为true
 
 

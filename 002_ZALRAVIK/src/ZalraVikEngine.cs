@@ -408,6 +408,7 @@ public class ZalraVikEngine : MonoBehaviour
     {
         LogUtil.Log("ZalraVikEngine == ---OnDestroy()");
         LogUtil.Log("ZalraVikEngine == Shutting down ZalraVik");
+        DestroyCameraBackground();
         // Closes the plugin even if init was skipped or failed in Awake.
         bool zalravikCloseResult = ZalraVikPlugin.zalravikClose();
         if (!zalravikCloseResult)

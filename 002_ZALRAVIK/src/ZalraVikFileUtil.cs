@@ -257,7 +257,8 @@ public class ZalraVikFileUtil
     /// </summary>
     /// <param name="inFile">进入的文件</param>
     /// <param name="outFile">出去的文件</param>
-    public static void DecompressFile(string inFile, string outFile)
+    /// <returns>false when the archive can't be read or the output can't be written</returns>
+    public static bool DecompressFile(string inFile, string outFile)
     {
         try
         {
@@ -305,8 +306,10 @@ public class ZalraVikFileUtil
         }
         catch (System.Exception e)
         {
-            e.ToString();
+            LogUtil.Log(e.ToString(), null);
+            return false;
         }
+        return true;
     }
     #endregion
 }

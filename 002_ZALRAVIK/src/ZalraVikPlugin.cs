@@ -55,32 +55,30 @@ public static class ZalraVikPlugin
   [MethodImpl(MethodImplOptions.NoInlining)]
   public static void zalravikRegisterLogCallback(LogCallback lcb)
   {
-    // Registering a new callback overwrites logCallbackGCH without freeing the previous handle, so
-    // the earlier delegate stays alive; passing null is the only path here that frees a handle.
+    // Registering a new callback frees the previous handle first; passing null frees the last one.
     if (lcb != null)
     {
+      if (logCallbackGCH.IsAllocated) logCallbackGCH.Free();
       logCallback = lcb;
       // The GCHandle keeps the delegate reachable while native code holds a pointer to it; without
       // it the garbage collector could collect the delegate and a later native log call would jump
       // into freed memory.
       logCallbackGCH = GCHandle.Alloc(logCallback);
     }
-    // With a null argument this still passes the stored logCallback, not null, so the native side
-    // receives the previous delegate once more before the handle is released below.
+    // With a null argument the native side gets null before the handle is released below.
     if(Application.platform != RuntimePlatform.IPhonePlayer)
     {
-      NativePluginAW.zalravikRegisterLogCallback(logCallback);
+      NativePluginAW.zalravikRegisterLogCallback(lcb);
     }
     else
     {
-      NativePluginIM.zalravikRegisterLogCallback(logCallback);
+      NativePluginIM.zalravikRegisterLogCallback(lcb);
     }
-    // Unregistering frees the handle after the native call; calling this with null before any
-    // delegate was registered frees a default GCHandle, which throws InvalidOperationException.
+    // Unregistering frees the handle after the native call, if one was registered.
     if (lcb == null)
     {
       logCallback = null;
-      logCallbackGCH.Free();
+      if (logCallbackGCH.IsAllocated) logCallbackGCH.Free();
     }
   }
 

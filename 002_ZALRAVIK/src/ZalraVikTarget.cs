@@ -50,9 +50,11 @@ public class ZalraVikTarget : MonoBehaviour{
 
 			// On a fetch error nothing is written, so no partial file is left in the cache.
 			if (!string.IsNullOrEmpty (www.error)) {
+				www.Dispose();
 				return false;
 			}
 			File.WriteAllBytes(Path.Combine(cachePath, basename), www.bytes);
+			www.Dispose();
 		}
 		return true;
 	}

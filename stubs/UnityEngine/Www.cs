@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient client = new HttpClient(new SocketsHttpHandler { PooledConnectionLifetime = TimeSpan.Zero });
         private volatile bool done;
@@ -47,6 +47,9 @@ namespace UnityEngine
                 return Math.Min(p, 0.99f);
             }
         }
+
+        // Nothing native is held here; the fetched data goes with the object.
+        public void Dispose() { }
 
         public AssetBundle assetBundle
         {

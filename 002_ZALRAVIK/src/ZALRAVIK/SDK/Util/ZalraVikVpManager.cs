@@ -49,7 +49,7 @@ namespace ZALRAVIK.SDK.Util
 		private static extern bool ReleaseEnviroment();
 
 		[DllImport("HiARDSVC", CallingConvention = CallingConvention.Cdecl, EntryPoint = "CreatePlayer")]
-		[return: MarshalAs(UnmanagedType.I1)]
+		[return: MarshalAs(UnmanagedType.I4)]
 		private static extern int CreatePlayer();
 
 		[DllImport("HiARDSVC", CallingConvention = CallingConvention.Cdecl, EntryPoint = "ReleasePlayer")]
@@ -77,15 +77,15 @@ namespace ZALRAVIK.SDK.Util
 		public static extern void SetMute(int playerId, bool mute);
 
 		[DllImport("HiARDSVC", CallingConvention = CallingConvention.Cdecl, EntryPoint = "GetCurrentImage")]
-		[return: MarshalAs(UnmanagedType.I1)]
+		[return: MarshalAs(UnmanagedType.I4)]
 		public static extern int GetCurrentImage(int playerId, IntPtr pic);
 
 		[DllImport("HiARDSVC", CallingConvention = CallingConvention.Cdecl, EntryPoint = "GetVideoWidthHeight")]
-		[return: MarshalAs(UnmanagedType.I1)]
+		[return: MarshalAs(UnmanagedType.I4)]
 		public static extern int GetVideoWidthHeight(int playerId, ref int width, ref int height);
 
 		[DllImport("HiARDSVC", CallingConvention = CallingConvention.Cdecl, EntryPoint = "SetPreparedNotifyCallBack")]
-		[return: MarshalAs(UnmanagedType.I1)]
+		[return: MarshalAs(UnmanagedType.I4)]
 		public static extern int SetPreparedNotifyCallBack(int playerId, MulticastDelegate callback);
 
 		/// <summary>
