@@ -48,8 +48,12 @@ public class VideoTests : SceneTest
         See(null);
         Host.LoadScene("video");
         Frames(2);
+        See("card1");
+        FramesUntil(() => GameObject.Find("ZalraVikCamera/modleTarget/localContent/video") != null && Shows("ZalraVikCamera/modleTarget/localContent/video"));
         See("card2");
         FramesUntil(() => GameObject.Find("ZalraVikCamera/webTarget/webContent/webVideo") != null && Shows("ZalraVikCamera/webTarget/webContent/webVideo"));
+        FramesUntil(() => GameObject.Find("ZalraVikCamera/modleTarget/localContent/video") == null);
+        Assert.True(Shows("ZalraVikCamera/webTarget/webContent/webVideo"));
         Assert.Equal(1, Count(server, "/web.mp4"));
     }
 
@@ -93,6 +97,7 @@ public class VideoTests : SceneTest
         player.Open(clip);
         player.Play();
         FramesUntil(NativeIsPlaying);
+        player.Close();
     }
 
     [Theory]

@@ -80,7 +80,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
 
     public override int Pause()
     {
-        if (isMediaPlaying())
+        if (isMediaPlaying() && !IsNeedBindingTextureId())
         {
             Android_Video_CMD2("pause");
         }

@@ -38,11 +38,8 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var g in Scene.objects)
-            {
-                g.destroyed = true;
-                foreach (var c in g.components) c.destroyed = true;
-            }
+            foreach (var g in Scene.objects.Where(o => o.transform.parentTransform == null).ToList())
+                Scene.DestroyNow(g);
             Scene.Clear();
             prefabs.Clear();
             scenes.Clear();
