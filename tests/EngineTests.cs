@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J1 AR engine, J2 card tracking, J3 the card found in the app.</summary>
+/// <summary>The AR engine, card tracking, and the card found in the app.</summary>
 public class EngineTests : SceneTest
 {
     static GameObject Child(string path, string name)

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The game app (J7–J13) through the example's scenes. The game's settings start from their
+/// The game app through the example's scenes. The game's settings start from their
 /// defaults, and the log is kept.
 /// </summary>
 public class GameTests : SceneTest, IDisposable
@@ -64,7 +64,7 @@ public class GameTests : SceneTest, IDisposable
         return GameObject.Find(path);
     }
 
-    // ---- J7 mode from the host ----
+    // ---- mode from the host ----
 
     [Theory]
     [InlineData(null)]
@@ -131,7 +131,7 @@ public class GameTests : SceneTest, IDisposable
         Assert.Equal("加载失败", proText.text);
     }
 
-    // ---- J8 game settings ----
+    // ---- game settings ----
 
     [Fact]
     public void SettingsFromTheGameServerReplaceTheDefaults()
@@ -193,7 +193,7 @@ public class GameTests : SceneTest, IDisposable
         Assert.Equal(applied >= 3 ? new float[] { 2, 4, 3 } : new float[] { 3, 5, 1 }, GameData.creatEnemyTime);
     }
 
-    // ---- J9 UFO game ----
+    // ---- UFO game ----
 
     static GameObject StartUfoGame()
     {
@@ -391,7 +391,7 @@ public class GameTests : SceneTest, IDisposable
         Assert.True((head.localRotation * Vector3.forward).y < barrel.y - 0.1f);
     }
 
-    // ---- J10 target game ----
+    // ---- target game ----
 
     static ConctrolTarget StartTargetGame()
     {
@@ -498,7 +498,7 @@ public class GameTests : SceneTest, IDisposable
         Assert.Equal(0, GameData.score);
     }
 
-    // ---- J11 character ----
+    // ---- character ----
 
     static void Press(string label)
     {
@@ -552,7 +552,7 @@ public class GameTests : SceneTest, IDisposable
         Assert.Equal(4, Host.Gui.Count(l => l.StartsWith("button")));
     }
 
-    // ---- J12 host buttons ----
+    // ---- host buttons ----
 
     [Fact]
     public void BackAsksTheHostForWindow111AndExitQuits()
@@ -569,7 +569,7 @@ public class GameTests : SceneTest, IDisposable
         Assert.True(Host.QuitRequested);
     }
 
-    // ---- J13 loading ----
+    // ---- loading ----
 
     [Fact]
     public void LoadingCountsToOneHundredThenOpensTheNextScene()

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using ZALRAVIK.SDK.Util;
 
-/// <summary>J14: the SDK's public helpers that the jobs rest on.</summary>
+/// <summary>The SDK's public helpers that the scenes rest on.</summary>
 public class SdkHelperTests : SceneTest
 {
     [Fact]
