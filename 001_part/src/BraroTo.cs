@@ -41,10 +41,9 @@ public class BraroTo : MonoBehaviour
 			ray.SetActive(false);
 			GameObjManger.restsm.gameObject.SetActive(false);
 			Debug.Log("Load:"+modeID);
-			string path = modeID;
 			// StartCoroutine runs up to the first yield at once, so bundle is assigned, or modeID is
 			// back to "0" for an address that is not absolute, before Update reads it.
-			StartCoroutine(LoadGameObject(path));
+			StartCoroutine(LoadGameObject(modeID));
 		}
 	}
 

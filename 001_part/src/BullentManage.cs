@@ -11,12 +11,12 @@ public class BullentManage : MonoBehaviour {
     {
         transform.Translate(-Vector3.forward*Time.deltaTime*bullentSpeed);
     }
-    void OnCollisionEnter(Collision co)
+    void OnCollisionEnter(Collision collision)
     {
          // manageObj must be set before any collision, because NextLevel is called on its
          // GameManage.
          gameManage = GameData.manageObj.GetComponent<GameManage>();
-        if (co.transform.tag=="Enemy")
+        if (collision.transform.tag=="Enemy")
         {
             GameData.score++;
             GameObjManger.informationtext.GetComponent<Text>().text = "关卡："+GameData.level+"得分：" + GameData.score+"子弹数："+(GameData.maxb_count-GameData.b_count); 
@@ -39,13 +39,13 @@ public class BullentManage : MonoBehaviour {
                 }
             }
             // Both objects are destroyed only on an Enemy hit.
-            Destroy(co.gameObject);
+            Destroy(collision.gameObject);
             Destroy(this.gameObject);
         }
     }
     public void InstantParticl()
     {
-        GameObject go = GameObject.Instantiate(GameObjManger.ufo_Particle) as GameObject;
-        go.transform.position = transform.position;
+        GameObject explosion = GameObject.Instantiate(GameObjManger.ufo_Particle);
+        explosion.transform.position = transform.position;
     }
 }

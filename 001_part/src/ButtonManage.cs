@@ -14,16 +14,15 @@ public class ButtonManage : MonoBehaviour {
         // Strips the spaces, colons and slashes that DateTime.ToString puts in, so the timestamp
         // forms one file name.
         screenshotFilename = screenshotFilename.Replace(" ", string.Empty).Replace(":", string.Empty).Replace("/", string.Empty);
-        string filename = Application.dataPath + "\\" + screenshotFilename;
-        Application.CaptureScreenshot(filename);  //拍照功能
+        Application.CaptureScreenshot(Application.dataPath + "\\" + screenshotFilename);  //拍照功能
     }
     /// <summary>
     /// Shows or hides the photo, move and back controls together.
     /// </summary>
-    private void ShowUI(bool ist)
+    private void ShowUI(bool show)
     {
-        photo.SetActive(ist);  //设置拍照按钮显示
-        MoveUI.SetActive(ist);  //设置移动按钮
-        back.SetActive(ist);
+        photo.SetActive(show);  //设置拍照按钮显示
+        MoveUI.SetActive(show);  //设置移动按钮
+        back.SetActive(show);
     }
 }

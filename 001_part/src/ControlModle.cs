@@ -6,7 +6,7 @@ using ZalraVik;
 /// </summary>
 public class ControlModle : MonoBehaviour {
     public float speed;
-    private bool wl;
+    private bool walkRequested;
     public GameObject back;
     private  AnimatorStateInfo stateinfo;
     bool show=true;
@@ -21,24 +21,24 @@ public class ControlModle : MonoBehaviour {
         //手指滑动屏幕，控制人物移动
 	    if(Input.touchCount>0 && Input.GetTouch(0).phase==TouchPhase.Moved)
 	    {
-	        Vector2 touchDetal=Input.GetTouch(0).deltaPosition;
+	        Vector2 touchDelta=Input.GetTouch(0).deltaPosition;
             speed=2f;
             // Moves against the drag direction. For example, a 10-pixel drag to the right at speed
             // 2 over 0.02 s moves it 0.4 units on -x.
-            transform.Translate(-touchDetal.x * speed * Time.deltaTime, -touchDetal.y * speed * Time.deltaTime,0);
+            transform.Translate(-touchDelta.x * speed * Time.deltaTime, -touchDelta.y * speed * Time.deltaTime,0);
 	    }
 	    else
 	    {
             speed=0;
 	    }
-        if(wl==true)
+        if(walkRequested==true)
         {
             if (!stateinfo.IsName("Base Layer.Walk"))
             {
                 transform.GetComponent<Animator>().Play("Walk");
             }
             else { Debug.Log("PlayWalk"); }
-            wl = false;
+            walkRequested = false;
         }
         // back follows show, so it is hidden while a screenshot is being taken.
         if(show==true)
@@ -66,8 +66,7 @@ public class ControlModle : MonoBehaviour {
                 string screenshotFilename = "ScreenShot" + System.DateTime.Now.ToString() + ".png";
                 screenshotFilename = screenshotFilename.Replace(" ", string.Empty).Replace(":", string.Empty).Replace("/", string.Empty);
                 // On a device Unity writes a bare file name under persistentDataPath.
-                string filename = screenshotFilename;
-                Application.CaptureScreenshot(filename);
+                Application.CaptureScreenshot(screenshotFilename);
                 this.Invoke("SHOW", 1f);
                
             }

@@ -43,38 +43,38 @@ public class GameData : MonoBehaviour{
         // Fixed id in the query. urlname is posted as the field "url".
         url = hosturl + "/braroto/app/gamer/queryGameData.json?id=10001";
         urlname = "UFO_Game";
-        StartCoroutine(myUpdate());
+        StartCoroutine(LoadGameData());
     }
 
-    System.Collections.IEnumerator myUpdate()
+    System.Collections.IEnumerator LoadGameData()
     {
        
         WWWForm form = new WWWForm();
         form.AddField("url", urlname);
-        WWW w = new WWW(url,form);
-        yield return w;
+        WWW request = new WWW(url,form);
+        yield return request;
         // On error, the default settings above stay in force.
-        if (w.error != null)
+        if (request.error != null)
         {
-            Debug.LogError("错误:" + w.error);
+            Debug.LogError("错误:" + request.error);
         }
         else
         {
              dic.Clear();
-            string datas = w.text;
-            print("接收：" + datas);
+            string response = request.text;
+            print("接收：" + response);
             //把传过来的数据处理
-            string[] dirdata = datas.Split(new char[3] { '{', '}', ',' });
-            for (int a = 0; a < dirdata.Length; a++)
+            string[] entries = response.Split(new char[3] { '{', '}', ',' });
+            for (int a = 0; a < entries.Length; a++)
             {
-                if (a != 0 && a != dirdata.Length - 1)
+                if (a != 0 && a != entries.Length - 1)
                 {
-                    Debug.Log(dirdata[a]);
-                    string[] ssf = dirdata[a].Split(':');
-                    if (!dic.ContainsKey(ssf[0].Split('"')[1]))
+                    Debug.Log(entries[a]);
+                    string[] keyValue = entries[a].Split(':');
+                    if (!dic.ContainsKey(keyValue[0].Split('"')[1]))
                     {
-                        dic.Add(ssf[0].Split('"')[1], ssf[1].Split('"')[1]);
-                        Debug.Log(ssf[0]+"==="+ssf[1]);
+                        dic.Add(keyValue[0].Split('"')[1], keyValue[1].Split('"')[1]);
+                        Debug.Log(keyValue[0]+"==="+keyValue[1]);
                     }
                 }
             }

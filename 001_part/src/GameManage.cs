@@ -21,11 +21,11 @@ public class GameManage : MonoBehaviour {
         GameData.ClearData();
 
         //添加生成敌人的位置
-        GameObject posPara = transform.FindChild("Pos").gameObject;
-        pos = new GameObject[posPara.transform.childCount];
-        for (int i = 0; i < posPara.transform.childCount; i++)
+        GameObject posParent = transform.FindChild("Pos").gameObject;
+        pos = new GameObject[posParent.transform.childCount];
+        for (int i = 0; i < posParent.transform.childCount; i++)
         {
-            pos[i] = posPara.transform.GetChild(i).gameObject;
+            pos[i] = posParent.transform.GetChild(i).gameObject;
         }
 
         // Three prefabs, indexed by level - 1, so level must stay between 1 and 3.
@@ -88,8 +88,8 @@ public class GameManage : MonoBehaviour {
             
             childEnemy.GetComponent<UFOEnemyMove>().UFOspeed = GameData.UFOspeed[GameData.level-1];
         //随机生成UFO
-            int val = new System.Random().Next(0,pos.Length);
-            childEnemy.GetComponent<UFOEnemyMove>().position = pos[val];
+            int posIndex = new System.Random().Next(0,pos.Length);
+            childEnemy.GetComponent<UFOEnemyMove>().position = pos[posIndex];
     }
     void Update()
     {

@@ -19,18 +19,18 @@ public class Loading : MonoBehaviour {
     {
         if (async == null) { return; }
         Debug.Log(async.progress * 100);
-        uint tolp;
+        uint targetProgress;
         // While activation is held back, Unity's load progress stops at 0.9, so 0.9 or above
         // counts as 100.
         if (async.progress < 0.9f)
         {
-            tolp = (uint)(async.progress * 100);
+            targetProgress = (uint)(async.progress * 100);
         }
         else
         {
-            tolp = 100; }
+            targetProgress = 100; }
         // The shown value rises by at most 1 per frame, so activation takes at least 100 frames.
-        if (_nowprocess<tolp)
+        if (_nowprocess<targetProgress)
         {
             _nowprocess++;
         }

@@ -3,13 +3,13 @@ using UnityEngine;
 public class MoveRay : MonoBehaviour {
 
     private float speed;
-    private Vector3 vec;
+    private Vector3 startPosition;
 	// Use this for initialization
 	void Awake () 
     {
         speed = 400f;
         // Awake runs before OnEnable, so the start position is captured before the first reset.
-        vec = this.transform.localPosition;
+        startPosition = this.transform.localPosition;
 	}
 	
 	// Update is called once per frame
@@ -30,6 +30,6 @@ public class MoveRay : MonoBehaviour {
 
     void FirstPosition()
     {
-        this.transform.localPosition = vec;
+        this.transform.localPosition = startPosition;
     }
 }

@@ -9,9 +9,9 @@ public class Player : MonoBehaviour {
     public void SendBullet()   //射击
     {
         GameData.b_count++;
-        GameObject bu = GameObject.Instantiate(bullet) as GameObject;
-        bu.transform.position = transform.FindChild("bullent").gameObject.transform.position;  //改变初始位置点
-        bu.transform.rotation = this.transform.rotation;
+        GameObject newBullet = GameObject.Instantiate(bullet);
+        newBullet.transform.position = transform.FindChild("bullent").gameObject.transform.position;  //改变初始位置点
+        newBullet.transform.rotation = this.transform.rotation;
     
     }
 }

@@ -72,12 +72,12 @@ public class Test
 	public static int nTmpSave = 0;
 	
 
-    public static string GetParameter(string st)
+    public static string GetParameter(string name)
     {
         // Only works on Android, because AndroidJavaClass needs a Java runtime.
         using (AndroidJavaClass ajc = new AndroidJavaClass(SDK_JAVA_CLASS))
         {
-            return ajc.CallStatic<string>("getUnityParameter", st);
+            return ajc.CallStatic<string>("getUnityParameter", name);
         }
     }
 }
