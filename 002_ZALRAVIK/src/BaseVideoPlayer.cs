@@ -89,7 +89,7 @@ public abstract class BaseVideoPlayer
 		// Logs the raw path before any check, including null.
 		LogUtil.Log ("getVideoType------------" + path, null);
 		// Null and "" are rejected first, so the prefix checks below never see a null path.
-		if (path == null || path.Equals ("")) {
+		if (string.IsNullOrEmpty(path)) {
 			return 2;
 		} else if (path.StartsWith("http://", System.StringComparison.CurrentCultureIgnoreCase)) {
 			return 1;

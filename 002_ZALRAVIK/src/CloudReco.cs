@@ -93,8 +93,7 @@ public class CloudReco
         }
         Hashtable hashtable = Oauth.getPublicTable();
         hashtable.Add("image", new Request.Data(imgData, "image.jpg", "image/jpg"));
-        string token = OauthResult.getToken();
-        hashtable.Add("token", token);
+        hashtable.Add("token", OauthResult.getToken());
         Request request = new Request(recoUrl, hashtable, true, "POST");
         request.Timeout = new TimeSpan(0, 0, 60);
 
@@ -127,8 +126,7 @@ public class CloudReco
                     string path = Path.Combine(ZalraVikFileUtil.getCloudResourcePath(), "ZalraVikCloud");
                     // The key file is fetched only when it is missing. Once it exists, only the
                     // content bundle is checked and possibly refreshed.
-                    bool isDbExist = System.IO.File.Exists(Path.Combine(path, targetID + ".db"));
-                    if (!isDbExist)
+                    if (!System.IO.File.Exists(Path.Combine(path, targetID + ".db")))
                     {
                         // do download key
                         downLoadResult(cloud);
@@ -190,8 +188,7 @@ public class CloudReco
         {
             // Only the first len bytes returned by the plugin are sent.
             imgData = new byte[len];
-            int index;
-            for (index = 0; index < len; ++index)
+            for (int index = 0; index < len; ++index)
                 imgData[index] = pixels[index];  
         }
         else
@@ -230,8 +227,7 @@ public class CloudReco
         for (int index = 0; index < resources.Count; ++index)
         {
             string resource_type = resources[index]["resource_type"].ToString();
-            bool isSameOS = ZalraVikFileUtil.getPlatformName().Equals(resource_type);
-            if (isSameOS)
+            if (ZalraVikFileUtil.getPlatformName().Equals(resource_type))
             {
                 url = resources[index]["resource_data"]["content"].ToString();
                 sourceId = resources[index]["id"].ToString();
@@ -242,8 +238,7 @@ public class CloudReco
         // When the stored bundle for this target and source id is current, success is reported
         // without downloading. This check runs before the empty-url check, so a cached target
         // still succeeds when no platform resource exists.
-        bool canDownload = ZalraVikUtils.needUpdateU3D(targetID, sourceId);
-        if (!canDownload)
+        if (!ZalraVikUtils.needUpdateU3D(targetID, sourceId))
         {
             if (engine != null)
             {
@@ -265,7 +260,7 @@ public class CloudReco
             engine.SendMessage("DownLoadAssetsStart", null, SendMessageOptions.DontRequireReceiver);
         }
 
-        Request request = new Request(url, (Hashtable)null);
+        Request request = new Request(url, null);
         // Bundle downloads get five minutes, compared with sixty seconds for recognition and key
         // requests.
         request.Timeout = new TimeSpan(0, 0, 60*5);

@@ -10,7 +10,7 @@ using ICSharpCode.SharpZipLib.Zip;
 public class CloudRecoState : FSMState {
 
 	public string TAG = "CloudRecoState";
-	private bool hasRequest = false;
+	private bool requestFinished = false;
 
 	public override string getStateName(){
 		return TAG;
@@ -33,45 +33,45 @@ public class CloudRecoState : FSMState {
 				return true;
 			}
 
-			int key = 0;
-			ZalraVikPlugin.zalravikGetFeaturesNumOfImage (out key);
-			ZalraVikEngine.Log ("KeyNum: " + key);
+			int keyNum = 0;
+			ZalraVikPlugin.zalravikGetFeaturesNumOfImage (out keyNum);
+			ZalraVikEngine.Log ("KeyNum: " + keyNum);
 			// Frames with fewer than 100 features are not sent to the cloud.
-			if (key < 100) {
+			if (keyNum < 100) {
 				mResult = FSMStateResult.FSMStateFail;
 				return true;
 			}
 
 			// Cleared before the coroutine starts, so a flag left from an earlier run cannot end
 			// this one at once.
-			hasRequest = false;
+			requestFinished = false;
 
 			byte[] cloudRecoImageData = null;
 			int result;
 			int length = 0;
 			// The smaller side of the frame is passed to the plugin as the requested size.
-			var w = cameraColorCloud.width > cameraColorCloud.height ? cameraColorCloud.height : cameraColorCloud.width;
+			var shortEdge = cameraColorCloud.width > cameraColorCloud.height ? cameraColorCloud.height : cameraColorCloud.width;
 			if (Application.platform == RuntimePlatform.IPhonePlayer) {
 				// The buffer holds a full RGBA frame; the plugin fills only the first length
 				// bytes, and just those are copied out.
-				var HInt32Pixels = new byte[cameraColorCloud.width * cameraColorCloud.height * 4];
-				result = ZalraVikPlugin.zalravikUpdateSmallFrame32_iOS (w, HInt32Pixels, out length);
+				var pixels = new byte[cameraColorCloud.width * cameraColorCloud.height * 4];
+				result = ZalraVikPlugin.zalravikUpdateSmallFrame32_iOS (shortEdge, pixels, out length);
 				if (result != 0) {
 					mResult = FSMStateResult.FSMStateFail;
 					return true;
 				}
 				cloudRecoImageData = new byte[length];
 				for (int i = 0; i < length; i ++) {
-					cloudRecoImageData [i] = HInt32Pixels [i];
+					cloudRecoImageData [i] = pixels [i];
 				}
 			} else {
-				Color32[] HInt32Pixels = new Color32[cameraColorCloud.width * cameraColorCloud.height];
-				result = ZalraVikPlugin.zalravikUpdateSmallFrame32 (w, HInt32Pixels);
+				Color32[] pixels = new Color32[cameraColorCloud.width * cameraColorCloud.height];
+				result = ZalraVikPlugin.zalravikUpdateSmallFrame32 (shortEdge, pixels);
 				if (result != 0) {
 					mResult = FSMStateResult.FSMStateFail;
 					return true;
 				}
-				cameraColorCloud.SetPixels32 (HInt32Pixels);
+				cameraColorCloud.SetPixels32 (pixels);
 				cameraColorCloud.Apply (false);
 				// The frame is mirrored before being encoded as JPEG at quality 80.
 				cloudRecoImageData = ZalraVikUtils.MirPic (cameraColorCloud).EncodeToJPG (80);
@@ -84,11 +84,11 @@ public class CloudRecoState : FSMState {
 			}
 		}
 
-		// Each call after the first reports Processing until a coroutine sets hasRequest.
+		// Each call after the first reports Processing until a coroutine sets requestFinished.
 		mResult = FSMStateResult.FSMStateProcessing;
-		// hasRequest means the cloud chain has finished, not that recognition matched; failure
+		// requestFinished means the cloud chain has finished, not that recognition matched; failure
 		// paths set it too.
-		if (hasRequest)
+		if (requestFinished)
 		{
 			ZalraVikEngine.Log("FSMStateSuccess");
 			mResult = FSMStateResult.FSMStateSuccess;
@@ -123,7 +123,7 @@ public class CloudRecoState : FSMState {
 		string url = OauthResult.getRecognizeUrl ();
 		// Without a recognition URL the request counts as finished, and nothing is sent.
 		if (string.IsNullOrEmpty (url)) {
-			hasRequest = true;
+			requestFinished = true;
 			yield break;
 		}
 		WWWForm form = Oauth.getPublicForm ();
@@ -134,21 +134,20 @@ public class CloudRecoState : FSMState {
 		yield return w;
 		if (!String.IsNullOrEmpty (w.error)) {
 			ZalraVikEngine.Log (w.error);
-			hasRequest = true;
+			requestFinished = true;
 		} else {
 			string retStr = w.text;
 			if (retStr != null && !"".Equals (retStr)) {
 				JSONNode json = JSON.Parse (retStr);
 				string retCode = json ["retCode"].ToString ();
 				if (!"0".Equals (retCode)) {
-					string errors = json ["comment"].ToString ();
-					ZalraVikEngine.Log ("cloud failed: " + errors);
-					hasRequest = true;
+					ZalraVikEngine.Log ("cloud failed: " + json ["comment"].ToString ());
+					requestFinished = true;
 				} else {
 					string itemId = json ["instances"].AsArray [0] ["material"] ["target_id"].ToString ();
 					if (!isPlainFileName (itemId)) {
 						ZalraVikEngine.Log ("cloud failed: invalid target id");
-						hasRequest = true;
+						requestFinished = true;
 						yield break;
 					}
 					string path = Path.Combine (ZalraVikFileUtil.getCloudResourcePath(), "ZalraVikCloud");
@@ -162,7 +161,7 @@ public class CloudRecoState : FSMState {
 					ZalraVikEngine.Log ("cloud success");
 				}
 			} else {
-				hasRequest = true;
+				requestFinished = true;
 			}
 			ZalraVikEngine.Log (w.text);
 		}
@@ -175,7 +174,7 @@ public class CloudRecoState : FSMState {
 		string version = "";
 		string itemId = cloud ["instances"].AsArray [0] ["material"] ["target_id"].ToString ();
 		if (!isPlainFileName (itemId)) {
-			hasRequest = true;
+			requestFinished = true;
 			yield break;
 		}
 		// The first resource whose type matches this platform wins; if none matches, contentUrl
@@ -207,7 +206,7 @@ public class CloudRecoState : FSMState {
 					bool unpacked = ZalraVikFileUtil.DecompressFile (Path.Combine (dirPath, itemId + ".zip"), Path.Combine (dirPath, itemId + ".unity3d"));
 					ZalraVikFileUtil.deleteFile (Path.Combine (dirPath, itemId + ".zip"));
 					if (!unpacked) {
-						hasRequest = true;
+						requestFinished = true;
 						yield break;
 					}
 					ZalraVikUtils.updateU3DList (itemId, version);
@@ -219,42 +218,42 @@ public class CloudRecoState : FSMState {
 		}
 		// Set on every path, including a failed bundle download, so the state leaves Processing
 		// once the chain finishes, whatever the outcome.
-		hasRequest = true;
+		requestFinished = true;
 	}
 
 	private IEnumerator downLoadResult(JSONNode cloud, MonoBehaviour mo)
 	{
-		string key = cloud ["instances"].AsArray [0] ["material"] ["target_id"].ToString ();
-		if (!isPlainFileName (key)) {
-			hasRequest = true;
+		string itemId = cloud ["instances"].AsArray [0] ["material"] ["target_id"].ToString ();
+		if (!isPlainFileName (itemId)) {
+			requestFinished = true;
 			yield break;
 		}
 
 		string url = OauthResult.getKeyUrl ();
 		if (string.IsNullOrEmpty (url)) {
-			hasRequest = true;
+			requestFinished = true;
 			yield break;
 		}
 		WWWForm form = Oauth.getPublicForm ();
 		form.AddField ("type", "files");
-		form.AddField ("files", key);
+		form.AddField ("files", itemId);
 		form.AddField ("retType", "package");
 		form.AddField ("token", OauthResult.getToken ());
 		var w = new UnityEngine.WWW (url, form);
 		yield return w;
 		if (!String.IsNullOrEmpty (w.error)) {
-			hasRequest = true;
+			requestFinished = true;
 			ZalraVikEngine.Log ("getKey error: " + w.error);
 		} else {
 			string path = Path.Combine (ZalraVikFileUtil.getCloudResourcePath(), "ZalraVikCloud");
 			if (!Directory.Exists (path)) {
 				Directory.CreateDirectory (path);
 			}
-			ZalraVikFileUtil.saveByte(w.bytes, Path.Combine (path, key + ".zip"));
-			bool unpacked = ZalraVikFileUtil.DecompressFile (Path.Combine (path, key + ".zip"), Path.Combine (path, key + ".db"));
-			ZalraVikFileUtil.deleteFile (Path.Combine (path, key + ".zip"));
+			ZalraVikFileUtil.saveByte(w.bytes, Path.Combine (path, itemId + ".zip"));
+			bool unpacked = ZalraVikFileUtil.DecompressFile (Path.Combine (path, itemId + ".zip"), Path.Combine (path, itemId + ".db"));
+			ZalraVikFileUtil.deleteFile (Path.Combine (path, itemId + ".zip"));
 			if (!unpacked) {
-				hasRequest = true;
+				requestFinished = true;
 				yield break;
 			}
 			// After the key package is stored, the same response drives the bundle download.

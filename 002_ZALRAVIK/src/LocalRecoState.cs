@@ -26,8 +26,7 @@ public class LocalRecoState : FSMState
         }
         mResult = FSMState.FSMStateResult.FSMStateProcessing;
 
-        var status = ZalraVikPlugin.zalravikProcessFrame();
-        if (!status)
+        if (!ZalraVikPlugin.zalravikProcessFrame())
         {
             return false;
         }

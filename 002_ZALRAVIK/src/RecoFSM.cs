@@ -18,7 +18,7 @@ public class RecoFSM
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void addState(FSMState pState)
     {
-        this.mStateMap.Add((object) pState.getStateName(), (object) pState);
+        this.mStateMap.Add(pState.getStateName(), pState);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -50,7 +50,7 @@ public class RecoFSM
                 key = this.mFsmState.getSuccessToStateName();
                 // The name must be registered. A missing key returns null from the Hashtable, and
                 // the resumeState call that follows would then throw.
-                this.mFsmState = (FSMState) this.mStateMap[(object) key];
+                this.mFsmState = (FSMState) this.mStateMap[key];
                 this.mFsmState.resumeState();
                 return true;
             }
@@ -64,7 +64,7 @@ public class RecoFSM
                     key = "StableTestState";
                 }
 
-                this.mFsmState = (FSMState) this.mStateMap[(object) key];
+                this.mFsmState = (FSMState) this.mStateMap[key];
                 this.mFsmState.resumeState();
                 return true;
             }

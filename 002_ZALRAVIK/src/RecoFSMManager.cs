@@ -24,12 +24,12 @@ public class RecoFSMManager
         cloudRecoState.setFailToStateName(stableTestState.getStateName());
         trackingState.setSuccessToStateName(trackingState.getStateName());
         trackingState.setFailToStateName(localRecoState.getStateName());
-        this.fsm.addState((FSMState) stableTestState);
-        this.fsm.addState((FSMState) localRecoState);
-        this.fsm.addState((FSMState) cloudRecoState);
-        this.fsm.addState((FSMState) trackingState);
+        this.fsm.addState(stableTestState);
+        this.fsm.addState(localRecoState);
+        this.fsm.addState(cloudRecoState);
+        this.fsm.addState(trackingState);
         // The machine starts at local recognition, not at the steadiness check.
-        this.fsm.setInit((FSMState) localRecoState);
+        this.fsm.setInit(localRecoState);
         this.fsm.startFSM();
     }
 }

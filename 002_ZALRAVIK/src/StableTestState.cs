@@ -23,8 +23,7 @@ public class StableTestState : FSMState
 
         // Zero motion is treated as steady. Any other value keeps the step processing, and it is
         // checked again on the next frame.
-        var num = ZalraVikPlugin.zalravikDetectMotion();
-        if (num == 0)
+        if (ZalraVikPlugin.zalravikDetectMotion() == 0)
         {
             mResult = FSMState.FSMStateResult.FSMStateSuccess;
         }

@@ -23,8 +23,7 @@ public class TrackingState : FSMState
         }
         mResult = FSMState.FSMStateResult.FSMStateProcessing;
         
-        var status = ZalraVikPlugin.zalravikProcessFrame();
-        if(!status)
+        if(!ZalraVikPlugin.zalravikProcessFrame())
         {
             return false;
         } 

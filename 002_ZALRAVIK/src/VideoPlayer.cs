@@ -176,11 +176,11 @@ public class VideoPlayer : MonoBehaviour {
     {
         if (paused)
         {
-            if (Application.isPlaying == true)
+            if (Application.isPlaying)
             {
                 // Deactivating on pause runs OnDisable, which pauses playback, and a later
                 // reactivation goes through OnEnable to resume.
-                gameObject.transform.gameObject.SetActive(false);
+                gameObject.SetActive(false);
             }
         }
     }
@@ -277,28 +277,28 @@ public class VideoPlayer : MonoBehaviour {
 
         internal void HandleComplete(Entry entry)
         {
-            var r = (Request)entry;
+            var request = (Request)entry;
 
-            if (r.error != null)
+            if (request.error != null)
             {
-                LogUtil.Log("downLoadVideo error: " + r.error);
-                player.OnDownLoadVideoFail(r.error.ToString());
+                LogUtil.Log("downLoadVideo error: " + request.error);
+                player.OnDownLoadVideoFail(request.error.ToString());
                 return;
             }
 
-            string dir = Path.Combine(videoPath, id + ".mp4");
+            string filePath = Path.Combine(videoPath, id + ".mp4");
 
             // The response is copied into the cache before the video list is updated and the
             // temporary response file is deleted.
-            ZalraVikFileUtil.saveByte(File.ReadAllBytes(r.responseFile), dir);
+            ZalraVikFileUtil.saveByte(File.ReadAllBytes(request.responseFile), filePath);
 
             ZalraVikUtils.updateVideoList(id, url);
 
-            File.Delete(r.responseFile);
+            File.Delete(request.responseFile);
             
             LogUtil.Log("downLoadVideo success");
 			
-            player.OnDownLoadVideoSucccess(dir);
+            player.OnDownLoadVideoSucccess(filePath);
         }
     }
 
@@ -402,17 +402,17 @@ public class VideoPlayer : MonoBehaviour {
         Transform t = gameObject.transform.parent;
         if (null == t) return currentTargetId;
 
-        bool mFinded = false;
+        bool found = false;
 
         // Walks up the parents and takes NFTDataName from the nearest ZalraVikTarget. The result
         // is null if none is found.
-        while (!mFinded && t != null)
+        while (!found && t != null)
         {
-            ZalraVikTarget ht = t.GetComponent<ZalraVikTarget>();
-            if (ht != null)
+            ZalraVikTarget target = t.GetComponent<ZalraVikTarget>();
+            if (target != null)
             {
-                currentTargetId = ht.NFTDataName;
-                mFinded = true;
+                currentTargetId = target.NFTDataName;
+                found = true;
             }
             else {
                 t = t.parent;
@@ -423,13 +423,7 @@ public class VideoPlayer : MonoBehaviour {
 
     private ZalraVikEngine GetZalravikEngine()//获取HIAR引擎
     {
-        ZalraVikEngine t = null;
-        ZalraVikEngine res = null;
-
-        t = FindObjectOfType<ZalraVikEngine>();
-        res = t;
-
-        return res;
+        return FindObjectOfType<ZalraVikEngine>();
     }
 
 	private void UpdatePlaying()//更新正在播放的情况
@@ -471,8 +465,8 @@ public class VideoPlayer : MonoBehaviour {
      	int h = m_tError.height;
      	// This method overwrites localScale. OnDisable restores the value saved in Awake, so the
      	// next attempt shows the loading strip at its original size.
-     	float parentHeight = base.transform.localScale.x;
-     	float parentWidth = base.transform.localScale.z;
+     	float parentHeight = transform.localScale.x;
+     	float parentWidth = transform.localScale.z;
      		// Fits the error image inside the smaller of the x and z scales. If x is 2, z is 1,
      		// and the texture is 200 by 100, then toScaleHeight is 1, newWidth is 2, and the scale
      		// becomes (2, 0, 1).
@@ -481,7 +475,7 @@ public class VideoPlayer : MonoBehaviour {
      	float newWidth = w * toScaleHeight / h;
      	float newScaleWidth = toScaleHeight == parentHeight ? parentHeight : newWidth;
      	float newScaleHeight = toScaleHeight == parentWidth ? parentWidth : newHeight;
-     		base.transform.localScale = new Vector3(newScaleWidth, 0, newScaleHeight);
+     		transform.localScale = new Vector3(newScaleWidth, 0, newScaleHeight);
      	m_mLoad.mainTexture = m_tError;
       	m_mLoad.SetTextureOffset("_MainTex", new Vector2(0, 0));
      	m_mLoad.SetTextureScale("_MainTex", new Vector2(1, 1));

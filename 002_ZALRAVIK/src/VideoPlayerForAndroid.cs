@@ -51,7 +51,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
     private string openedResource;
     private int isDoOpen;
 
-    private int FPS;
+    private int showDelayFrames;
 
     public VideoPlayerForAndroid(VideoPlayer player) : base(player) { }
 
@@ -116,7 +116,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
                 setDataSource(resource);//加载数据
                 setLooping(m_loop);
             }
-            FPS = -1;
+            showDelayFrames = -1;
 
             //隐藏3d模型对象，不然客户端可以看到黑色的背景
             m_gameObject.GetComponent<Renderer>().enabled = false;
@@ -131,16 +131,16 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
 
     public override void FixedUpdate()
     {
-        if(FPS == -1) return;
-        if(FPS < 20){
-            FPS++;
+        if(showDelayFrames == -1) return;
+        if(showDelayFrames < 20){
+            showDelayFrames++;
             return;
         }
 
         m_gameObject.GetComponent<Renderer>().enabled = true;
     }
-    private void ResetFPS(){
-        FPS = 0;
+    private void ResetShowDelay(){
+        showDelayFrames = 0;
         m_gameObject.GetComponent<Renderer>().enabled = false;
 
         UnityEngine.Debug.Log("videoplayer  ResetNum");
@@ -175,7 +175,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
     {
         LogUtil.Log("-------------onPrepared------------"+str);
         isDoOpen = 1;
-        ResetFPS();
+        ResetShowDelay();
         Play();
     }
 
@@ -244,9 +244,9 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
         if(System.IO.File.Exists(_fullFilePath)){
             return;
         }
-        string destinationPath = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, path);
+        string sourcePath = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, path);
 
-        WWW www = new WWW(destinationPath);
+        WWW www = new WWW(sourcePath);
         while(!www.isDone ){
             
         }
@@ -256,7 +256,7 @@ public class VideoPlayerForAndroid : BaseVideoPlayer
         }
         else
         {
-            LogUtil.Log("VideoPlayerError unpacking '" + destinationPath + "'");
+            LogUtil.Log("VideoPlayerError unpacking '" + sourcePath + "'");
         }
         www.Dispose();
     }

@@ -88,7 +88,7 @@ public class VideoPlayerForMAC : BaseVideoPlayer
         // Returns 1 without resuming while no texture exists yet. The renderer stays hidden so an
         // empty surface is never drawn.
         int Echo = 0;
-        if (!VideoPlayerForMAC.changeTagretBool)
+        if (!changeTagretBool)
         {
             this.m_gameObject.GetComponent<UnityEngine.Renderer>().enabled = false;
             Echo = 1;
@@ -111,14 +111,14 @@ public class VideoPlayerForMAC : BaseVideoPlayer
     {
         OSX_Video_CMD("close");
         is_video_opened = false;
-        return (int) 0;
+        return 0;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public override int Pause()
     {
         OSX_Video_CMD("pause");
-        return (int) 0;
+        return 0;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -169,7 +169,7 @@ public class VideoPlayerForMAC : BaseVideoPlayer
     {
         OSX_Video_CMD("close");
         is_video_opened = false;
-        return (int)0;
+        return 0;
     }
 
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -178,14 +178,14 @@ public class VideoPlayerForMAC : BaseVideoPlayer
         int Echo = 0;
         // Until a texture exists, each call polls the native size and creates the texture once the
         // size is known.
-        if (!VideoPlayerForMAC.changeTagretBool)
+        if (!changeTagretBool)
         {
             if (get_video_size_for_texture())
             {
                 create_texture();
             }
         }
-        if (VideoPlayerForMAC.changeTagretBool)
+        if (changeTagretBool)
         {
             update_texture();
             // The first frame copy after a texture is created lets the reveal countdown below

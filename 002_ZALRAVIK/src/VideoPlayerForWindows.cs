@@ -83,9 +83,7 @@ public class VideoPlayerForWindows : BaseVideoPlayer
         }
 
         player.CurrentID = m_videoPlayerId;
-        string mediaPath = resource;
-
-        player.Open(mediaPath);
+        player.Open(resource);
         player.Loop(m_loop);
         player.GetDimension(ref m_videoWidth, ref m_videoHeight);
 
@@ -106,10 +104,10 @@ public class VideoPlayerForWindows : BaseVideoPlayer
             m_frameData = new Color32[m_videoWidth * m_videoHeight];
         }
 
-        ((UnityEngine.Object)m_movieTexture).hideFlags = HideFlags.HideAndDontSave;
+        m_movieTexture.hideFlags = HideFlags.HideAndDontSave;
         m_movieTexture.filterMode = FilterMode.Bilinear;
         m_movieTexture.wrapMode = TextureWrapMode.Clamp;
-        ((Texture)m_movieTexture).anisoLevel = 1;
+        m_movieTexture.anisoLevel = 1;
 
         // Opaque black (alpha 255) so the surface shows black, not transparent, before the first
         // frame arrives.

@@ -85,9 +85,9 @@ public class VideoPlayerForiOS: BaseVideoPlayer
 
 		// Only one instance drives the native player at a time; the static field records which one
 		// owns it.
-		bool isPlaying= last_video_player == this;
+		bool isOwner= last_video_player == this;
 
-		if(isPlaying)
+		if(isOwner)
 		{
 			// The same instance opening again is a no-op once its video is open.
 			if(is_video_opened)
@@ -150,16 +150,14 @@ public class VideoPlayerForiOS: BaseVideoPlayer
 			if (create_texture_bool) {
 				// A count of exactly 1 means the texture was just created; the flag is cleared so
 				// the startup counter below runs.
-				bool isSkipFirstBool = skip_first_frame_count == 1;
-				if (isSkipFirstBool) {
+				if (skip_first_frame_count == 1) {
 					create_texture_bool = false;
 				}
 			}
 		}
 
 		if (!create_texture_bool) {
-			bool isFirstOpenForMacBool = m_isFirstOpenForMac;
-			if (isFirstOpenForMacBool) {
+			if (m_isFirstOpenForMac) {
 				m_is_mainTexture = true;
 				Play();
 				m_isFirstOpenForMac = false;
@@ -221,9 +219,9 @@ public class VideoPlayerForiOS: BaseVideoPlayer
 		// The buffer is pinned only for the length of the native call, so the GC cannot move it
 		// while native code writes into it; it is freed straight after.
 		GCHandle gch_color = GCHandle.Alloc (_video_color_arrays, GCHandleType.Pinned);//锁定托管内存的地址(因为GC会回收和移动内存地址)
-		System.IntPtr _v = gch_color.AddrOfPinnedObject ();
+		System.IntPtr colorsPtr = gch_color.AddrOfPinnedObject ();
 		//讲色彩数组从底层复制到托管内存上,看此内存上是否有数据
-		int ret = OS_Video_Update_buffer (_v);
+		int ret = OS_Video_Update_buffer (colorsPtr);
 		gch_color.Free();//释放内存给GC回收
 
 		if (0 == ret) {

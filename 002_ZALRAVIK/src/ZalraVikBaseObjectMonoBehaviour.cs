@@ -46,8 +46,7 @@ public class ZalraVikBaseObjectMonoBehaviour : MonoBehaviour
         }
         else
         {
-            int i = 0;
-            for (; i < transform.childCount; i++)
+            for (int i = 0; i < transform.childCount; i++)
             {
                 transform.GetChild(i).gameObject.SetActive(true);
             }

@@ -99,7 +99,7 @@ public class ZalraVikEngine : MonoBehaviour
     private bool currentNFTMultiMode;
     private bool noAppkeyOrSecret;
 
-    private string version = "1.0";
+    private string expectedVersion = "1.0";
     private bool versionError = false;
 
     private bool showGUIErrorDialog = false;
@@ -156,7 +156,7 @@ public class ZalraVikEngine : MonoBehaviour
             {
                 // Expects the plugin to report exactly "1.0". A mismatch only raises the on-screen
                 // warning and does not stop AR. The check runs only when init succeeds.
-                if (!version.Equals(_version))
+                if (!expectedVersion.Equals(_version))
                 {
                     versionError = true;
                 }
@@ -232,8 +232,7 @@ public class ZalraVikEngine : MonoBehaviour
         {
             if (AutoStartAR)
             {
-                bool started = StartAR();
-                if (!started)
+                if (!StartAR())
                 {
                     return;
                 }
@@ -410,8 +409,7 @@ public class ZalraVikEngine : MonoBehaviour
         LogUtil.Log("ZalraVikEngine == Shutting down ZalraVik");
         DestroyCameraBackground();
         // Closes the plugin even if init was skipped or failed in Awake.
-        bool zalravikCloseResult = ZalraVikPlugin.zalravikClose();
-        if (!zalravikCloseResult)
+        if (!ZalraVikPlugin.zalravikClose())
         {
             LogUtil.Log("ZalraVikEngine == Error shutting down ZalraVik.");
         }
@@ -686,8 +684,7 @@ public class ZalraVikEngine : MonoBehaviour
         LogUtil.Log("ZalraVikEngine ==   StopAR()");
         // StopAR tears down the background and the clear-camera reference, whereas pauseAR keeps
         // them.
-        bool stopped = ZalraVikPlugin.zalravikStop();
-        if (!stopped)
+        if (!ZalraVikPlugin.zalravikStop())
         {
             LogUtil.Log("ZalraVikEngine == StopAR() Error");
         }
@@ -707,8 +704,7 @@ public class ZalraVikEngine : MonoBehaviour
         }
 
         LogUtil.Log("ZalraVikEngine ==   pauseAR()");
-        bool stopped = ZalraVikPlugin.zalravikStop();
-        if (!stopped)
+        if (!ZalraVikPlugin.zalravikStop())
         {
             LogUtil.Log("ZalraVikEngine == pauseAR() Error");
         }
@@ -828,8 +824,7 @@ public class ZalraVikEngine : MonoBehaviour
         // pixels, as SetPixels requires.
         if (_cameraColor32Array != null)
         {
-            bool updated32 = ZalraVikPlugin.zalravikUpdateFrame32(_cameraColor32Array);
-            if (updated32)
+            if (ZalraVikPlugin.zalravikUpdateFrame32(_cameraColor32Array))
             {
                 _cameraTexture.SetPixels32(_cameraColor32Array);
                 _cameraTexture.Apply(false);
@@ -837,8 +832,7 @@ public class ZalraVikEngine : MonoBehaviour
         }
         else if (_cameraColorArray != null)
         {
-            bool updated = ZalraVikPlugin.zalravikUpdateFrame(_cameraColorArray);
-            if (updated)
+            if (ZalraVikPlugin.zalravikUpdateFrame(_cameraColorArray))
             {
                 _cameraTexture.SetPixels(0, 0, _cameraWidth, _cameraHeight, _cameraColorArray);
                 _cameraTexture.Apply(false);
@@ -860,7 +854,7 @@ public class ZalraVikEngine : MonoBehaviour
             clearCamera.clearFlags = CameraClearFlags.SolidColor;
             if (CameraBackground)
             {
-                clearCamera.backgroundColor = new Color(0, 0, 0, 1);
+                clearCamera.backgroundColor = Color.black;
             }
             else
             {
@@ -959,9 +953,9 @@ public class ZalraVikEngine : MonoBehaviour
         // The orthographic ±1 box maps the ±1 quad from newCameraMesh onto the whole viewport. The
         // quad's z of 0.5 lies between near 0 and far 1.
         vbc.projectionMatrix = Matrix4x4.Ortho(-1f, 1f, -1f, 1f, 0f, 1f) * vbc.projectionMatrix;
-        vbc.transform.position = new Vector3(0f, 0f, 0f);
-        vbc.transform.rotation = new Quaternion(0, 0, 0, 1);
-        vbc.transform.localScale = new Vector3(1, 1, 1);
+        vbc.transform.position = Vector3.zero;
+        vbc.transform.rotation = Quaternion.identity;
+        vbc.transform.localScale = Vector3.one;
         vbc.clearFlags = CameraClearFlags.Nothing;
         // Renders only the background layer, the same layer the mesh is placed on. Depth 1 draws
         // after the clear camera at depth 0, and clearFlags Nothing keeps that clear.
@@ -1109,8 +1103,7 @@ public class ZalraVikEngine : MonoBehaviour
         int viewportOffsetX = (screenWidth - viewportWidth) / 2;
         int viewportOffsetY = (screenHeight - viewportHeight) / 2;
 
-        Rect viewport = new Rect(viewportOffsetX, viewportOffsetY, viewportWidth, viewportHeight);
-        return viewport;
+        return new Rect(viewportOffsetX, viewportOffsetY, viewportWidth, viewportHeight);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1121,8 +1114,7 @@ public class ZalraVikEngine : MonoBehaviour
         for (int i = 0; i < cameraList.Length; i++)
         {
             ZalraVikCamera targetCamera = cameraList[i];
-            bool configured = targetCamera.initCamera(NearPlane, FarPlane, _cameraProjectionMatrix, ref requestsNoBackground);
-            if (!configured)
+            if (!targetCamera.initCamera(NearPlane, FarPlane, _cameraProjectionMatrix, ref requestsNoBackground))
             {
                 LogUtil.Log("ZalraVikEngine == ZalraVikCamera Error setting up ");
             }
@@ -1178,47 +1170,47 @@ public class ZalraVikEngine : MonoBehaviour
         {
             float screenWidth = Screen.width;
             float screenHeight = Screen.height;
-            float hratio = screenWidth * 1f / screenHeight;
-            float tratio;
-            float radio;
+            float screenRatio = screenWidth * 1f / screenHeight;
+            float textureRatio;
+            float scaledSize;
             float offset = 1f;
 
             if (!ContentRotate90)
             {
-                tratio = textureWidth * 1f / textureHeight;
-                if (hratio > tratio)
+                textureRatio = textureWidth * 1f / textureHeight;
+                if (screenRatio > textureRatio)
                 {
                     // Crops the texture to the screen aspect so the quad shows no black bars.
-                    // Example: a 640x480 texture on a 1920x1080 screen gives radio = 480*1920/640
+                    // Example: a 640x480 texture on a 1920x1080 screen gives scaledSize = 480*1920/640
                     // = 1440 and offset = (1 - 1080/1440)/2 = 0.125, so V runs 0.125..0.875. This
                     // matches the projection scale in UpdateAR and must change with it.
-                    radio = textureHeight * screenWidth * 1f / textureWidth;
-                    offset = (1f - screenHeight * 1f / radio) / 2f;
+                    scaledSize = textureHeight * screenWidth * 1f / textureWidth;
+                    offset = (1f - screenHeight * 1f / scaledSize) / 2f;
                     maxv = 1f - offset;
                     minv = offset;
                 }
-                else if (hratio < tratio)
+                else if (screenRatio < textureRatio)
                 {
-                    radio = textureWidth * screenHeight * 1f / textureHeight;
-                    offset = (1f - screenWidth * 1f / radio) / 2f;
+                    scaledSize = textureWidth * screenHeight * 1f / textureHeight;
+                    offset = (1f - screenWidth * 1f / scaledSize) / 2f;
                     maxu = 1f - offset;
                     minu = offset;
                 }
             }
             else
             {
-                tratio = textureHeight * 1f / textureWidth;
-                if (hratio > tratio)
+                textureRatio = textureHeight * 1f / textureWidth;
+                if (screenRatio > textureRatio)
                 {
-                    radio = textureWidth * screenWidth * 1f / textureHeight;
-                    offset = (1f - screenHeight * 1f / radio) / 2f;
+                    scaledSize = textureWidth * screenWidth * 1f / textureHeight;
+                    offset = (1f - screenHeight * 1f / scaledSize) / 2f;
                     maxu = 1f - offset;
                     minu = offset;
                 }
-                else if (hratio < tratio)
+                else if (screenRatio < textureRatio)
                 {
-                    radio = textureHeight * screenHeight * 1f / textureWidth;
-                    offset = (1f - screenWidth * 1f / radio) / 2f;
+                    scaledSize = textureHeight * screenHeight * 1f / textureWidth;
+                    offset = (1f - screenWidth * 1f / scaledSize) / 2f;
                     maxv = 1f - offset;
                     minv = offset;
                 }
@@ -1400,8 +1392,8 @@ public class ZalraVikEngine : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public IEnumerator LoadBundle(String targetID)
     {
-        string file = Path.Combine(ZalraVikFileUtil.getCloudResourcePath(), "AssetBundles");
-        string path = Path.Combine(file, targetID + ".unity3d");
+        string bundleDir = Path.Combine(ZalraVikFileUtil.getCloudResourcePath(), "AssetBundles");
+        string path = Path.Combine(bundleDir, targetID + ".unity3d");
         LogUtil.Log("------------LoadFromCacheOrDownload------path--------" + path);
         if (System.IO.File.Exists(path))
         {

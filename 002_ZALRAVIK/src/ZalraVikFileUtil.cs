@@ -238,10 +238,10 @@ public class ZalraVikFileUtil
         source.Read(data, 0, data.Length);
         source.Close();
 
-        FileStream fileToZip = File.Create(zipfilename);
-        ZipOutputStream zipFile = new ZipOutputStream(fileToZip);
-        ZipEntry zipComment = new ZipEntry(fileName);
-        zipFile.PutNextEntry(zipComment);
+        FileStream zipFileStream = File.Create(zipfilename);
+        ZipOutputStream zipFile = new ZipOutputStream(zipFileStream);
+        ZipEntry zipEntry = new ZipEntry(fileName);
+        zipFile.PutNextEntry(zipEntry);
         // Level 6 is applied to the entry just opened, since the data is written after this call.
         zipFile.SetLevel(6);
         zipFile.Write(data, 0, data.Length);
@@ -285,19 +285,19 @@ public class ZalraVikFileUtil
                     {
                         using (FileStream streamWriter = File.Create(outFile))
                         {
-                            int currentInt = 2048;
+                            int bytesRead = 2048;
                             byte[] data = new byte[2048];
 
                             while (true)
                             {
                                 // Copies in 2048-byte chunks until Read returns zero, the end of
                                 // the current entry.
-                                currentInt = zipStream.Read(data, 0, data.Length);
-                                if (currentInt <= 0)
+                                bytesRead = zipStream.Read(data, 0, data.Length);
+                                if (bytesRead <= 0)
                                 {
                                     break;
                                 }
-                                streamWriter.Write(data, 0, currentInt);
+                                streamWriter.Write(data, 0, bytesRead);
                             }
                         }
                     }

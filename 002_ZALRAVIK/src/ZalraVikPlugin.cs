@@ -93,18 +93,18 @@ public static class ZalraVikPlugin
     // The native side writes at most buf.Capacity characters; 128 bounds the version text
     // returned.
     StringBuilder buf = new StringBuilder(128);
-    bool b;
+    bool gotVersion;
     if (Application.platform != RuntimePlatform.IPhonePlayer) // android
     {
-      b = NativePluginAW.zalravikGetAlgorithmVersion (buf, buf.Capacity);
+      gotVersion = NativePluginAW.zalravikGetAlgorithmVersion (buf, buf.Capacity);
     }
     else // iOS
     {
-      b = NativePluginIM.zalravikGetAlgorithmVersion (buf, buf.Capacity);
+      gotVersion = NativePluginIM.zalravikGetAlgorithmVersion (buf, buf.Capacity);
     }
     // A false result from the native call is reported as the literal "unknown" instead of whatever
     // partial text the buffer holds.
-    return b ? buf.ToString() : "unknown";
+    return gotVersion ? buf.ToString() : "unknown";
   }
 
   /*
@@ -362,8 +362,7 @@ public static class ZalraVikPlugin
   [MethodImpl(MethodImplOptions.NoInlining)]
   public static int zalravikUpdateSmallFrame32_iOS(int max_short_edge, [In, Out] byte[] smallBuffer, out int bufferSize )
   {
-    int size = NativePluginIM.zalravikUpdateSmallFrame32_iOS(max_short_edge, smallBuffer, out bufferSize);
-    return size;
+    return NativePluginIM.zalravikUpdateSmallFrame32_iOS(max_short_edge, smallBuffer, out bufferSize);
   }    
 
   /*

@@ -77,10 +77,8 @@ public class ZalraVikTarget : MonoBehaviour{
 			NFTFilePath = Application.temporaryCachePath;
 
 			if (!isCloud) {
-				string[] NFTDataExt = NFTDataExts;
-
-				for (int i = 0; i < NFTDataExt.Length; i++) {
-					string ext = NFTDataExt [i];
+				for (int i = 0; i < NFTDataExts.Length; i++) {
+					string ext = NFTDataExts [i];
 					string basename = NFTDataName + "." + ext;
 					if (!unpackStreamingAssetToCacheDir (basename)) {
 						// An empty path leaves cfg empty, so Load logs "no file" and returns with
@@ -128,7 +126,7 @@ public class ZalraVikTarget : MonoBehaviour{
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void LateUpdate() {
-		float[] transformationArr100 = new float[16];
+		float[] transformationArray = new float[16];
 		if (TargetID == -1 || !ZalraVikPlugin.inited) {
 			visible = false;
 			return;
@@ -140,14 +138,14 @@ public class ZalraVikTarget : MonoBehaviour{
 		}
 
 		//get computed transform matrix
-		visible = ZalraVikPlugin.zalravikGetTargetTransformation (TargetID, transformationArr100);
+		visible = ZalraVikPlugin.zalravikGetTargetTransformation (TargetID, transformationArray);
 		if (!visible) {
 			return;
 		}
-		Matrix4x4 transformationMatrix100 = MathFunctions.MatrixFromFloatArray (transformationArr100);
+		Matrix4x4 rhMatrix = MathFunctions.MatrixFromFloatArray (transformationArray);
 
 		// convert to left-hand matrix from right-hand matrix
-		transformationMatrix = MathFunctions.LHMatrixFromRHMatrix (transformationMatrix100);
+		transformationMatrix = MathFunctions.LHMatrixFromRHMatrix (rhMatrix);
 		Matrix4x4 scale = Matrix4x4.Scale (Vector3.one * NFTShowRatio);
 		Matrix4x4 x270deg = Matrix4x4.TRS (Vector3.zero, Quaternion.Euler(Vector3.right * 270), Vector3.one);
 		Matrix4x4 centerOffscale = Matrix4x4.TRS (new Vector3 (NFTWidth / 2, 0, NFTHeight / 2), Quaternion.identity, Vector3.one);

@@ -53,24 +53,24 @@ public class ZalraVikUtils
         string crashInfo = File.ReadAllText(crashFile);
         LogUtil.Log("crashInfo: " + crashInfo);
         // The crash URL and token come from OauthResult, which authRequest fills on success.
-        string cm2ServerUrl = OauthResult.getCrashUrl();
-        string sessionid_key = OauthResult.getToken();
-        Request a = new Request(cm2ServerUrl, Oauth.getCrashLogTable(AppKey, Secret,sessionid_key,crashInfo), true, "POST");
-        a.OnComplete.Add(delegate(Entry entry)
+        string crashUrl = OauthResult.getCrashUrl();
+        string token = OauthResult.getToken();
+        Request request = new Request(crashUrl, Oauth.getCrashLogTable(AppKey, Secret,token,crashInfo), true, "POST");
+        request.OnComplete.Add(delegate(Entry entry)
         {
-            Request c = (Request)entry;
+            Request requestEntry = (Request)entry;
 
-            if (c.error != null)
+            if (requestEntry.error != null)
             {
-                LogUtil.Log("uploadCrashLog: " + c.error);
+                LogUtil.Log("uploadCrashLog: " + requestEntry.error);
             }
             else
             {
-                string v = File.ReadAllText(c.responseFile);
-                LogUtil.Log("uploadCrashLog: " + v);
+                string response = File.ReadAllText(requestEntry.responseFile);
+                LogUtil.Log("uploadCrashLog: " + response);
             }
         });
-        Single<Queue>.instance().Add(a);
+        Single<Queue>.instance().Add(request);
     }
 
     public static bool needUpdateU3D(string targetId, string sourceId)
@@ -91,14 +91,12 @@ public class ZalraVikUtils
     public static bool needUpdate(string key, string value, string directory, string fileName)
     {
         bool res = true;
-        bool exist = Directory.Exists(directory);
-        if (!exist)
+        if (!Directory.Exists(directory))
         {
             return res;
         }
 
-        bool file = File.Exists(Path.Combine(directory, fileName));
-        if (!file)
+        if (!File.Exists(Path.Combine(directory, fileName)))
         {
             return res;
         }
@@ -153,16 +151,14 @@ public class ZalraVikUtils
     {
         bool res = false;
 
-        bool exist = Directory.Exists(directory);
-        if (!exist)
+        if (!Directory.Exists(directory))
         {
             Directory.CreateDirectory(directory);
         }
             
-        bool file = File.Exists(Path.Combine(directory, fileName));
         JSONNode root;
         JSONArray array;
-        if (!file)
+        if (!File.Exists(Path.Combine(directory, fileName)))
         {
             root = JSON.Parse("{\"hiarlist\":[]}");
             array = root["hiarlist"].AsArray;
@@ -211,16 +207,15 @@ public class ZalraVikUtils
     {
         // Builds a new texture and leaves the source unchanged. The source must be readable for
         // GetPixels.
-        var ori = resource;
-        int w = ori.width;
-        int h = ori.height;
+        int w = resource.width;
+        int h = resource.height;
 
         Texture2D res = new Texture2D(w, h);
         // Copies one column at a time, target column i-1 from source column w-i. For w = 4,
         // columns 0,1,2,3 take 3,2,1,0.
         for (int i = 1; i <= w; i++)
         {
-            res.SetPixels(i - 1, 0, 1, h, ori.GetPixels(w - i, 0, 1, h));
+            res.SetPixels(i - 1, 0, 1, h, resource.GetPixels(w - i, 0, 1, h));
         }
         // Apply uploads the written pixels. Without it, rendering does not show them.
         res.Apply();

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using UnityEngine;
 
 namespace Ripple.Operation
@@ -15,20 +14,14 @@ namespace Ripple.Operation
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static T instance()
 		{
-			object obj = typeof(T);
 			// Locks on the Type object of T, so every call, even after creation, takes the lock
 			// before reading the instance.
-			Monitor.Enter(obj);
-			try
+			lock (typeof(T))
 			{
 				if (_instance == null)
 				{
 					_instance = new T();
 				}
-			}
-			finally
-			{
-				Monitor.Exit(obj);
 			}
 			return _instance;
 		}

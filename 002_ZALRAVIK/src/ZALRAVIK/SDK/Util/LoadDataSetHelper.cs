@@ -58,22 +58,22 @@ namespace ZALRAVIK.SDK.Util
 			// always comes first. Dictionary.Add throws if a later file name equals an existing
 			// key.
 			m_dataSet.Clear();
-			List<TargetInfo> list2 = new List<TargetInfo>();
-			list2.Add(new TargetInfo(DefaultInfo));
-			m_dataSet.Add(DefaultInfo, list2);
-			List<string> list = GetXmlList(m_dataSetPath);
-			foreach (string current in list)
+			List<TargetInfo> defaultTargets = new List<TargetInfo>();
+			defaultTargets.Add(new TargetInfo(DefaultInfo));
+			m_dataSet.Add(DefaultInfo, defaultTargets);
+			List<string> xmlFiles = GetXmlList(m_dataSetPath);
+			foreach (string xmlFile in xmlFiles)
 			{
-				List<TargetInfo> list3 = ParseXml(current);
+				List<TargetInfo> targets = ParseXml(xmlFile);
 				// Files that fail to parse (null) or yield no usable targets are left out of the
 				// set.
-				if (list3 == null || list3.Count <= 0)
+				if (targets == null || targets.Count <= 0)
 				{
 					continue;
 				}
 				// Each set is keyed by its XML file name without extension, e.g. "cards.xml" gives
 				// "cards".
-				m_dataSet.Add(Path.GetFileNameWithoutExtension(current), list3);
+				m_dataSet.Add(Path.GetFileNameWithoutExtension(xmlFile), targets);
 			}
 		}
 
@@ -85,24 +85,23 @@ namespace ZALRAVIK.SDK.Util
 		private List<string> GetXmlList(string path)
 		{
 			List<string> list = new List<string>();
-			string[] array = null;
+			string[] xmlFiles = null;
 			try
 			{
-				array = Directory.GetFiles(path, "*.xml");
-				string[] array2 = array;
-				foreach (string text in array2)
+				xmlFiles = Directory.GetFiles(path, "*.xml");
+				foreach (string xmlFile in xmlFiles)
 				{
 					// A "*.xml" search pattern can also match longer extensions such as ".xmlx",
 					// so the exact suffix is checked again.
-					if (!text.EndsWith(".xml"))
+					if (!xmlFile.EndsWith(".xml"))
 					{
 						continue;
 					}
-					string directoryName = Path.GetDirectoryName(text);
-					string path2 = Path.Combine(directoryName, Path.GetFileNameWithoutExtension(text));
-					if (Directory.Exists(path2))
+					string directoryName = Path.GetDirectoryName(xmlFile);
+					string dataFolder = Path.Combine(directoryName, Path.GetFileNameWithoutExtension(xmlFile));
+					if (Directory.Exists(dataFolder))
 					{
-						list.Add(text);
+						list.Add(xmlFile);
 					}
 				}
 			}
@@ -137,7 +136,7 @@ namespace ZALRAVIK.SDK.Util
 			}
 			XmlNodeList childNodes = xmlNode.ChildNodes;
 			string directoryName = Path.GetDirectoryName(filePath);
-			string text = Path.Combine(directoryName, Path.GetFileNameWithoutExtension(filePath));
+			string dataFolder = Path.Combine(directoryName, Path.GetFileNameWithoutExtension(filePath));
 			foreach (XmlNode item in childNodes)
 			{
 				if (!item.Name.Equals("KeyItem"))
@@ -145,14 +144,14 @@ namespace ZALRAVIK.SDK.Util
 					continue;
 				}
 				// A KeyItem is kept only if "<folder>/<name>.db" exists beside the XML file.
-				string path = Path.Combine(text, item.Attributes["name"].Value);
+				string path = Path.Combine(dataFolder, item.Attributes["name"].Value);
 				path += ".db";
 				if (File.Exists(path))
 				{
 					// The width and height attributes must be integer text, or int.Parse throws
 					// and aborts the whole load.
-					TargetInfo item2 = new TargetInfo(item.Attributes["name"].Value, int.Parse(item.Attributes["width"].Value), int.Parse(item.Attributes["height"].Value), item.Attributes["extName"].Value);
-					list.Add(item2);
+					TargetInfo targetInfo = new TargetInfo(item.Attributes["name"].Value, int.Parse(item.Attributes["width"].Value), int.Parse(item.Attributes["height"].Value), item.Attributes["extName"].Value);
+					list.Add(targetInfo);
 				}
 			}
 			return list;

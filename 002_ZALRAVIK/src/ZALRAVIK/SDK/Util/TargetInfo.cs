@@ -21,9 +21,8 @@ namespace ZALRAVIK.SDK.Util
 			name = strName;
 			extension = strName;
 			float defaultLength = LoadDataSetHelper.DefaultLength;
-			float num = defaultLength;
 			width = defaultLength;
-			height = num;
+			height = defaultLength;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
